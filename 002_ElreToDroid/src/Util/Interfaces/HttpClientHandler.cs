@@ -1,0 +1,29 @@
+using Android.Net;
+using Javax.Net.Ssl;
+using ElreTo.Utils.Interfaces;
+using System;
+using Xamarin.Android.Net;
+
+namespace ElreTo.Droid.Util.Interfaces
+{
+	public class HttpClientHandler : IHttpClientHandler
+	{
+		public System.Net.Http.HttpClientHandler GetInsecureHandler()
+		{
+			return new IgnoreSSLClientHandler();
+		}
+	}
+
+	class IgnoreSSLClientHandler : AndroidClientHandler
+	{
+		protected override SSLSocketFactory ConfigureCustomSSLSocketFactory(HttpsURLConnection connection) => SSLCertificateSocketFactory.GetInsecure(15000, null);
+
+
+		protected override IHostnameVerifier GetSSLHostnameVerifier(HttpsURLConnection connection) => new IgnoreSSLHostnameVerifier();
+	}
+
+	class IgnoreSSLHostnameVerifier : Java.Lang.Object, IHostnameVerifier
+	{
+		public bool Verify(string hostname, ISSLSession session) => true;
+	}
+}
