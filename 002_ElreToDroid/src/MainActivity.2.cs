@@ -6,6 +6,8 @@ using Android.App;
 using Android.Content;
 using Android.OS;
 
+[assembly: Xamarin.Forms.ExportRenderer(typeof(Xamarin.Forms.NavigationPage), typeof(ElreTo.Droid.Renderers.NavAnimationRenderer))]
+
 namespace ElreTo.Droid
 {
 	#region splashActivity

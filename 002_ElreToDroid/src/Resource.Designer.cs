@@ -9,5 +9,16 @@ namespace ElreTo.Droid
 		{
 			Android.Runtime.ResourceIdManager.UpdateIdValues();
 		}
+
+		public partial class Drawable
+		{
+			public const int dialog_background = 2131165312;
+		}
+
+		public partial class Layout
+		{
+			public const int Tabbar = 2131427420;
+			public const int Toolbar = 2131427421;
+		}
 	}
 }

@@ -5,6 +5,7 @@ using System;
 using System.Linq;
 using ZXing.Mobile;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElreTo.Droid.Util.Interfaces.Application))]
 namespace ElreTo.Droid.Util.Interfaces
 {
 	public class Application : IApplication

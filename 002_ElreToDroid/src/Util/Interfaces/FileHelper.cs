@@ -6,6 +6,7 @@ using System;
 using System.IO;
 using Xamarin.Forms;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElreTo.Droid.Util.Interfaces.FileHelper))]
 namespace ElreTo.Droid.Util.Interfaces
 {
 	public class FileHelper : IFileHelper

@@ -4,6 +4,7 @@ using ElreTo.Utils.Interfaces;
 using System;
 using Xamarin.Android.Net;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElreTo.Droid.Util.Interfaces.HttpClientHandler))]
 namespace ElreTo.Droid.Util.Interfaces
 {
 	public class HttpClientHandler : IHttpClientHandler

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(ElreTo.Droid.Util.Interfaces.PrinterEscPos))]
 namespace ElreTo.Droid.Util.Interfaces
 {
 	class PrinterEscPos : IPrinterEscPos
