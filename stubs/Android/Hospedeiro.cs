@@ -170,7 +170,7 @@ public static class Hospedeiro
 			var nomes = Nomes(tela);
 			var elementos = Arvore(tela).Concat(tela.ToolbarItems).Concat(nomes.Keys).Distinct().ToList();
 			var achado = elementos.FirstOrDefault(e => nomes.TryGetValue(e, out var n) && n.Equals(alvo, StringComparison.OrdinalIgnoreCase))
-				?? elementos.FirstOrDefault(e => string.Equals(Texto(e)?.Trim(), alvo, StringComparison.OrdinalIgnoreCase) && Visivel(e));
+				?? elementos.FirstOrDefault(e => string.Equals((Texto(e) ?? (e as Entry)?.Placeholder)?.Trim(), alvo, StringComparison.OrdinalIgnoreCase) && Visivel(e));
 			if (achado != null) return achado;
 		}
 		return null;

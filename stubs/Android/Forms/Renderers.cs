@@ -28,6 +28,13 @@ namespace Xamarin.Forms.Platform.Android
 		bool pausada;
 		protected override void OnResume() { if (pausada) Application.Current?.SendResume(); pausada = false; }
 		protected override void OnPause() { pausada = true; Application.Current?.SendSleep(); }
+
+		/// <summary>Forms handles the back button first (a navigation page pops); otherwise the activity ends.</summary>
+		public override void OnBackPressed()
+		{
+			if (Application.Current?.MainPage?.SendBackButtonPressed() == true) return;
+			base.OnBackPressed();
+		}
 	}
 
 	public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
@@ -115,11 +122,14 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 	{
 		public NavigationPageRenderer(Context context) : base(context) { }
 
+		Page mostrada;
+
 		protected override void OnElementChanged(ElementChangedEventArgs<NavigationPage> e)
 		{
 			base.OnElementChanged(e);
 			if (e.NewElement is INavigationPageController controle)
 			{
+				mostrada = e.NewElement.CurrentPage;
 				controle.PushRequested += (s, a) => a.Task = Mostrar(OnPushAsync(a.Page, a.Animated));
 				controle.PopRequested += (s, a) => a.Task = Mostrar(OnPopViewAsync(a.Page, a.Animated));
 				controle.PopToRootRequested += (s, a) => a.Task = Mostrar(OnPopToRootAsync(a.Page, a.Animated));
@@ -128,14 +138,14 @@ namespace Xamarin.Forms.Platform.Android.AppCompat
 
 		async Task<bool> Mostrar(Task<bool> navegacao)
 		{
-			var anterior = Element.CurrentPage;
 			var feito = await navegacao;
-			// The stack changes once the request's task ends; the page then on top appears.
+			// The stack has changed once the request's task ends; the page then on top appears.
 			FilaPrincipal.Postar(() =>
 			{
-				if (Element.CurrentPage == anterior) return;
-				((IPageController)anterior)?.SendDisappearing();
-				((IPageController)Element.CurrentPage)?.SendAppearing();
+				if (Element.CurrentPage == mostrada) return;
+				((IPageController)mostrada)?.SendDisappearing();
+				mostrada = Element.CurrentPage;
+				((IPageController)mostrada)?.SendAppearing();
 				Hospedeiro.Renderizar();
 			});
 			return feito;

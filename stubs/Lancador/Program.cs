@@ -1,0 +1,49 @@
+// Stand-in for the Android device's launcher: starts the server stand-in on a loopback port, points the
+// app's ERP address at it, launches the app's main launcher activity on the Android stand-in with its
+// storage under .run/, prints the screen, and takes lines:
+//   tap <name or text> | item <n> | type <field> <text> | scan <code> | back | quit
+using System;
+using System.IO;
+
+var raiz = Directory.GetCurrentDirectory();
+while (raiz != null && !Directory.Exists(Path.Combine(raiz, "001_ElreTo"))) raiz = Path.GetDirectoryName(raiz);
+raiz ??= Directory.GetCurrentDirectory();
+
+using var servidor = new Servidor.ServidorLocal();
+ElreTo.Utils.Definicao.UrlMeuErp = servidor.Iniciar();
+Console.WriteLine("servidor: " + servidor.Url);
+
+Hospedeiro.Preparar(Path.Combine(raiz, ".run"));
+Executar(() => Hospedeiro.Lancar(typeof(ElreTo.Droid.MainActivity).Assembly));
+Console.Write(Hospedeiro.Descrever());
+
+string linha;
+while (!Hospedeiro.Encerrado && (linha = Console.ReadLine()) != null)
+{
+	var partes = linha.Trim().Split(' ', 2);
+	var resto = partes.Length > 1 ? partes[1].Trim() : "";
+	switch (partes[0])
+	{
+		case "tap": Executar(() => Hospedeiro.Tocar(resto)); break;
+		case "item": Executar(() => Hospedeiro.TocarItem(int.Parse(resto))); break;
+		case "type":
+			var campo = resto.Split(' ', 2);
+			Executar(() => Hospedeiro.Digitar(campo[0], campo.Length > 1 ? campo[1] : ""));
+			break;
+		case "scan": Executar(() => Hospedeiro.Ler(resto)); break;
+		case "back": Executar(Hospedeiro.Voltar); break;
+		case "quit": return;
+		case "": Executar(() => Hospedeiro.Processar()); break;
+		default:
+			Console.WriteLine("comandos: tap <nome ou texto> | item <n> | type <campo> <texto> | scan <código> | back | quit");
+			continue;
+	}
+	Console.Write(Hospedeiro.Descrever());
+}
+
+// What the app throws on the main thread is shown, and the next line goes on (as a crash report would).
+static void Executar(Action acao)
+{
+	try { acao(); }
+	catch (Exception ex) { Console.WriteLine("! " + ex.GetType().Name + ": " + ex.Message); }
+}
