@@ -43,7 +43,20 @@ namespace ElreTo {
         }
 
         public static void CarregarTema(ConfigSistemaModel configSistema) {
+            // As cores do tema salvas na configuração substituem as do App.xaml.
+            Current.Resources["PrimaryColor"] = Color.FromHex(configSistema.PrimaryColor);
+            Current.Resources["SecondaryColor"] = Color.FromHex(configSistema.SecondaryColor);
+            Current.Resources["TertiaryColor"] = Color.FromHex(configSistema.TertiaryColor);
+            Current.Resources["QuaternaryColor"] = Color.FromHex(configSistema.QuaternaryColor);
+            Current.Resources["PrimaryTextColor"] = Color.FromHex(configSistema.PrimaryTextColor);
+            Current.Resources["SecondaryTextColor"] = Color.FromHex(configSistema.SecondaryTextColor);
+            Current.Resources["TertiaryTextColor"] = Color.FromHex(configSistema.TertiaryTextColor);
+            Current.Resources["QuaternaryTextColor"] = Color.FromHex(configSistema.QuaternaryTextColor);
             DependencyService.Get<IApplication>().AtualizarTema();
+        }
+
+        public static void AlterarTela(Page pagina) {
+            Current.MainPage = new NavigationPage(pagina);
         }
 
         protected override void OnStart() {

@@ -17,6 +17,7 @@ namespace ElreTo.Models
         public string NumeroSerie { get; set; }
         public string Observacao { get; set; }
         public DateTime DataUltimaVerificacao { get; set; }
+        public int TipoLicenca { get; set; }
 
         #region MÃ©todos
 
@@ -84,6 +85,30 @@ namespace ElreTo.Models
                 Logger.Erro(ex, "Licenca", $"Excluir -> {ex.Message}");
                 return false;
             }
+        }
+
+        /// <summary>
+        /// Guarda a licença da empresa baixada na configuração, no lugar da anterior.
+        /// </summary>
+        public static void Gerar(string cnpj, string chave, string numeroSerie)
+        {
+            Excluir();
+            SQLiteHelper.Insert(new LicencaModel { Cnpj = cnpj, Chave = chave, NumeroSerie = numeroSerie, DataUltimaVerificacao = DateTime.Now });
+        }
+
+        /// <summary>
+        /// Atualiza o tipo da licença guardada, criando a linha quando não há nenhuma.
+        /// </summary>
+        public static void AtualizarTipo(int tipoLicenca)
+        {
+            LicencaModel licenca;
+            lock (SQLiteHelper.Conexao)
+            {
+                licenca = SQLiteHelper.Conexao.Table<LicencaModel>().FirstOrDefault() ?? new LicencaModel { NumeroSerie = GetSerial() };
+            }
+            licenca.TipoLicenca = tipoLicenca;
+            licenca.DataUltimaVerificacao = DateTime.Now;
+            SQLiteHelper.InsertOrReplace(licenca);
         }
 
         #endregion

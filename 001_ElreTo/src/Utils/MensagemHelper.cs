@@ -59,6 +59,18 @@ namespace ElreTo.Utils
 
         internal static string TITULO_DATA_INVALIDA = "Data inválida!";
         internal static string DATA_INICIAL_MAIOR_QUE_FINAL = "Data inicial não pode ser maior que final, altere as datas informadas e tente novamente.";
+
+        internal static string TITULO_FALHA_AUTENTICACAO = "Falha na autenticação!";
+        internal static string FALHA_AUTENTICACAO = "Verifique se o código da API é válido e tente novamente.";
+
+        internal static string TITULO_CNPJ_NAO_CADASTRADO = "CNPJ/CPF não cadastrado!";
+        internal static string CNPJ_NAO_CADASTRADO = "Nenhuma empresa foi encontrada com o CNPJ/CPF e o e-mail informados.";
+
+        internal static string TITULO_SEM_INTERNET_AO_VALIDAR = "Não foi possível validar!";
+        internal static string SEM_INTERNET_AO_VALIDAR = "Não foi possível validar os dados da empresa, verifique a conexão com a internet e tente novamente.";
+
+        internal static string TITULO_FALHA_RECUPERAR_CODIGO_API = "Falha ao recuperar código da API!";
+        internal static string FALHA_RECUPERAR_CODIGO_API = "Não foi possível recuperar o código da API, tente novamente mais tarde.";
         #endregion
 
         #region Exibição

@@ -1,7 +1,5 @@
-using ElreTo.Config;
 using ElreTo.Models;
 using ElreTo.Pages.Comum;
-using ElreTo.Pages.ControlledAccess;
 using ElreTo.Utils;
 using ElreTo.WS;
 using Newtonsoft.Json.Linq;
@@ -9,8 +7,6 @@ using System;
 using System.Threading.Tasks;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using ElreTo.Data.Util;
-using ElreTo.Data;
 
 namespace ElreTo.Pages.Config
 {

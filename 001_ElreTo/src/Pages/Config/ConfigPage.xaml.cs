@@ -10,13 +10,10 @@ using Xamarin.Essentials;
 using Rg.Plugins.Popup.Extensions;
 using Newtonsoft.Json.Linq;
 using ElreTo.WS;
-using ElreTo.Models.Dados;
 using ElreTo.Pages.Comum;
 using System.Collections.Generic;
 using ZXing.Mobile;
 using ZXing;
-using ElreTo.Helpers.DocsBR;
-using ElreTo.Helpers.DocsBR.BrazilianExtensions;
 using static ElreTo.Utils.Definicao;
 using static ElreTo.Utils.PessoaUtil;
 
@@ -332,6 +329,7 @@ namespace ElreTo.Pages.Config
                     await MensagemHelper.ExibirMensagem(this, "O e-mail informado não é válido, informe um endereço de e-mail válido e tente novamente.", "E-mail inválido!", "Ok", "", AlertLevel.Error);
                     return;
                 }
+                Account.Email = entryPage.Result;
                 CarregarDadosAPI(cnpjCpf: etrCnpjCpf.Text, email: entryPage.Result);
             }
         }

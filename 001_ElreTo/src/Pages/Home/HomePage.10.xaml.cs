@@ -1,75 +1,14 @@
-using System;
-using ElreTo.Init;
-using ElreTo.Models;
-using ElreTo.Pages.Home.ListTypes;
-using ElreTo.Services;
-using Xamarin.Essentials;
 using Xamarin.Forms;
-using Xamarin.Forms.Xaml;
-using ZXing.Mobile;
 
 namespace ElreTo.Pages.Home
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
-        public HomePage()
-        {
-            InitializeComponent();
-            // Must follow InitializeComponent, because EntryViewItems only exists once the XAML
-            // has been loaded.
-            LoadCollectionViewStyle();
-
-            // Registers this page under the "atualizarlista" key. The alert is queued on the main
-            // thread because the message may be sent from another thread.
-            messenger.MessengerService.Default.Register<string>(this, "atualizarlista", (o) =>
-            {
-                Device.BeginInvokeOnMainThread(()=> DisplayAlert("Alerta DEBUG", "Mudanças executadas com sucesso! " + DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss"), "OK"));
-            });
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-
-            // Runs every time the page becomes visible, so the home data reloads when returning
-            // from the quotations list too.
-            MainMethods.Home();
-
-        }
-
-
-        public EventHandler<ItemTappedEventArgs> LoadHomeItem = new((s, e) =>
-        {
-            try
-            {
-                // Taps on anything other than an Item are ignored.
-                if (e.Item is Item item)
-                {
-                    ((CollectionView)s).SelectedItem = null;
-
-                    // Only the "my quotations" entry navigates; taps on other list types do
-                    // nothing.
-                    if (item.TypeList == Globals.EntryViewItemsType.MinhasCotacoes)
-                    {
-                        Device.BeginInvokeOnMainThread(()=>MainPage.Navigation.PushAsync(new MyCotacoes.MyCotacoesPage()));
-                    }
-                }
-            }
-            catch(Exception er)
-            {
-                // Failures are reported as handled instead of escaping the tap event.
-                Models.ErrorReport.Report(TypeError.Handled, er, "Home item error.");
-            }
-
-        });
-
-
         protected void LoadCollectionViewStyle()
         {
             // The factory runs once per created cell, so each cell gets its own icon source and
             // views.
-            EntryViewItems.ItemTemplate = new DataTemplate(() => 
+            listMercadorias.ItemTemplate = new DataTemplate(() => 
             {
                 var iconSource = new FontImageSource
                 {
@@ -177,8 +116,5 @@ namespace ElreTo.Pages.Home
                 };
             });
         }
-
-
-        
     }
 }

@@ -1,10 +1,8 @@
-using ElreTo.Views.Mercadorias;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace ElreTo.Pages.Home
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class HomePage : ContentPage
 	{
 		/// <summary>

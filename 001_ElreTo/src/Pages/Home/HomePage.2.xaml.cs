@@ -18,7 +18,6 @@ using ZXing.Mobile;
 
 namespace ElreTo.Pages.Home
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         public void Inventario_Tapped(Object sender, EventArgs e)

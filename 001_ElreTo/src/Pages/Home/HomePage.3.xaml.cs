@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
-using ElreTo.Components;
 using ElreTo.Models;
 using ElreTo.Pages.Auditoria;
 using ElreTo.Pages.Comum;
@@ -142,9 +141,9 @@ namespace ElreTo.Pages.Home
         async void EtrPesquisa_TextChanged(object sender, TextChangedEventArgs e)
         {
             if (TipoTela == Tela.Inventario)
-                CarregarMercadoriaPesquisaInventario();
+                FiltrarMercadorias();
             else if (TipoTela == Tela.Auditoria)
-                CarregarMercadoriaPesquisaAuditoria();
+                FiltrarMercadorias();
 
             ZerarSelecao();
         }

@@ -1,9 +1,6 @@
 using Newtonsoft.Json;
 using ElreTo.Models;
 using ElreTo.Pages.Inventario;
-using ElreTo.Services.ListTela;
-using ElreTo.Services.NavBar;
-using ElreTo.Services.ShareInformation;
 using ElreTo.Utils;
 using ElreTo.Utils.Extensions;
 using Plugin.SimpleAudioPlayer;
@@ -21,7 +18,6 @@ using ZXing;
 
 namespace ElreTo.Pages.Home
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         private void PesquisarMercadoria()

@@ -1,11 +1,6 @@
 using Lottie.Forms;
 using Newtonsoft.Json;
-using ElreTo.Entities;
-using ElreTo.Enums;
-using ElreTo.Functions;
 using ElreTo.Models;
-using ElreTo.Resources;
-using ElreTo.Services;
 using Plugin.SimpleAudioPlayer;
 using Rg.Plugins.Popup.Services;
 using System;
@@ -20,7 +15,6 @@ using static Xamarin.Essentials.Permissions;
 
 namespace ElreTo.Pages.Home
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
 

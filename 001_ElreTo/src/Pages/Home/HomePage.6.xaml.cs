@@ -1,15 +1,10 @@
 using Lottie.Forms;
 using Newtonsoft.Json.Linq;
-using ElreTo.Helpers;
 using ElreTo.Models;
-using ElreTo.Pages.Camera;
 using ElreTo.Pages.Comum;
-using ElreTo.Pages.Configuracoes;
 using ElreTo.Pages.Home.Controls;
 using ElreTo.Pages.Inventario;
-using ElreTo.Pages.Inventario.Controls;
 using ElreTo.Pages.Login;
-using ElreTo.Pages.Sincronizacao;
 using ElreTo.Utils;
 using ElreTo.Utils.Interfaces;
 using ElreTo.WS;
@@ -29,7 +24,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ElreTo.Pages.Home
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : ContentPage
     {
         /// <summary>
@@ -46,99 +40,110 @@ namespace ElreTo.Pages.Home
         public static Color QuaternaryTextColor;
 
         /// <summary>
+        /// Cor do texto das mensagens do modal e as mensagens exibidas nele.
+        /// </summary>
+        private Color TextColor => PrimaryTextColor;
+        private List<Span> TtkMensagemModal { get; } = new List<Span>();
+        private List<string> ColectionTitleTextMsgModal { get; } = new List<string>();
+
+        /// <summary>
+        /// Menu de opções do botão de configurações: atualizar, alterar o tema e sair.
+        /// </summary>
+        async void BtnConfiguracoes_Clicked(object send, EventArgs eve)
+        {
+            Logger.AberturaPagina("HomePage -> Ajustes");
+
+            List<OpcoesPage.Opcoes> listaOpcoes = new List<OpcoesPage.Opcoes>();
+
+            // The selection is matched against these exact instances, so Selecionado must be
+            // one of the objects created here.
+            OpcoesPage.Opcoes opcaoAtualizar = new OpcoesPage.Opcoes
+            {
+                Descricao = "Atualizar",
+                Icone = "atualizacao",
+            };
+            OpcoesPage.Opcoes opcaoTema = new OpcoesPage.Opcoes
+            {
+                Descricao = "Alterar Tema",
+                Icone = "tema",
+            };
+            OpcoesPage.Opcoes opcaoSair = new OpcoesPage.Opcoes
+            {
+                Descricao = "Sair",
+                Icone = "sair",
+            };
+
+            listaOpcoes.Add(opcaoAtualizar);
+            listaOpcoes.Add(opcaoSair);
+
+            var opcoesPage = new OpcoesPage(listaOpcoes);
+
+            // Selecionado is read only after PopupClosedTask completes and every popup has
+            // been removed.
+            await Navigation.PushPopupAsync(opcoesPage);
+            await opcoesPage.PopupClosedTask;
+            await Navigation.PopAllPopupAsync(true);
+
+            if (opcoesPage.Selecionado == opcaoAtualizar)
+            {
+                Atualizar();
+            }
+            else if (opcoesPage.Selecionado == opcaoTema)
+            {
+                if (ConfigSistema.IdTema == 0)
+                {
+                    ConfigSistema.IdTema = 1;
+                    ConfigSistema.PrimaryColor = "#E0E0E0";
+                    ConfigSistema.SecondaryColor = "#9E9E9E";
+                    ConfigSistema.TertiaryColor = "#4F008A";
+                    ConfigSistema.QuaternaryColor = "#FFF";
+                    ConfigSistema.PrimaryTextColor = "#1a1a1a";
+                    ConfigSistema.SecondaryTextColor = "#1a1a1a";
+                    ConfigSistema.TertiaryTextColor = "#FFF";
+                    ConfigSistema.QuaternaryTextColor = "#8148AB";
+                }
+                else
+                {
+                    ConfigSistema.IdTema = 0;
+                    ConfigSistema.PrimaryColor = "#1a1a1a";
+                    ConfigSistema.SecondaryColor = "#373737";
+                    ConfigSistema.TertiaryColor = "#4F008A";
+                    ConfigSistema.QuaternaryColor = "#1a1a1a";
+                    ConfigSistema.PrimaryTextColor = "#FFF";
+                    ConfigSistema.SecondaryTextColor = "#FFF";
+                    ConfigSistema.TertiaryTextColor = "#FFF";
+                    ConfigSistema.QuaternaryTextColor = "#8148AB";
+                }
+
+                SQLiteHelper.InsertOrReplace(ConfigSistema);
+
+                App.CarregarTema(ConfigSistema);
+
+                PrimaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["PrimaryColor"]);
+                PrimaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["PrimaryTextColor"]);
+                SecondaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["SecondaryColor"]);
+                SecondaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["SecondaryTextColor"]);
+                TertiaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["TertiaryColor"]);
+                TertiaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["TertiaryTextColor"]);
+                QuaternaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["QuaternaryColor"]);
+                QuaternaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["QuaternaryTextColor"]);
+
+                DependencyService.Get<IApplication>().AlterarCorNavBar(SecondaryColor);
+            }
+            else if (opcoesPage.Selecionado == opcaoSair)
+            {
+                // Replacing MainPage drops the whole navigation stack.
+                Application.Current.MainPage = new NavigationPage(new LoginPage());
+                DependencyService.Get<IApplication>().AlterarCorNavBar(PrimaryColor);
+            }
+        }
+
+        /// <summary>
         /// Wires every page handler. Each call adds the handlers again, so it must run once per
         /// page.
         /// </summary>
         void EventosFormulario()
         {
-            BtnConfiguracoes.Clicked += async (send, eve) =>
-            {
-                Logger.AberturaPagina("HomePage -> Ajustes");
-
-                List<OpcoesPage.Opcoes> listaOpcoes = new List<OpcoesPage.Opcoes>();
-
-                // The selection is matched against these exact instances, so Selecionado must be
-                // one of the objects created here.
-                OpcoesPage.Opcoes opcaoAtualizar = new OpcoesPage.Opcoes
-                {
-                    Descricao = "Atualizar",
-                    Icone = "atualizacao",
-                };
-                OpcoesPage.Opcoes opcaoTema = new OpcoesPage.Opcoes
-                {
-                    Descricao = "Alterar Tema",
-                    Icone = "tema",
-                };
-                OpcoesPage.Opcoes opcaoSair = new OpcoesPage.Opcoes
-                {
-                    Descricao = "Sair",
-                    Icone = "sair",
-                };
-
-                listaOpcoes.Add(opcaoAtualizar);
-                listaOpcoes.Add(opcaoSair);
-
-                var opcoesPage = new OpcoesPage(listaOpcoes);
-
-                // Selecionado is read only after PopupClosedTask completes and every popup has
-                // been removed.
-                await Navigation.PushPopupAsync(opcoesPage);
-                await opcoesPage.PopupClosedTask;
-                await Navigation.PopAllPopupAsync(true);
-
-                if (opcoesPage.Selecionado == opcaoAtualizar)
-                {
-                    Atualizar();
-                }
-                else if (opcoesPage.Selecionado == opcaoTema)
-                {
-                    if (ConfigSistema.IdTema == 0)
-                    {
-                        ConfigSistema.IdTema = 1;
-                        ConfigSistema.PrimaryColor = "#E0E0E0";
-                        ConfigSistema.SecondaryColor = "#9E9E9E";
-                        ConfigSistema.TertiaryColor = "#4F008A";
-                        ConfigSistema.QuaternaryColor = "#FFF";
-                        ConfigSistema.PrimaryTextColor = "#1a1a1a";
-                        ConfigSistema.SecondaryTextColor = "#1a1a1a";
-                        ConfigSistema.TertiaryTextColor = "#FFF";
-                        ConfigSistema.QuaternaryTextColor = "#8148AB";
-                    }
-                    else
-                    {
-                        ConfigSistema.IdTema = 0;
-                        ConfigSistema.PrimaryColor = "#1a1a1a";
-                        ConfigSistema.SecondaryColor = "#373737";
-                        ConfigSistema.TertiaryColor = "#4F008A";
-                        ConfigSistema.QuaternaryColor = "#1a1a1a";
-                        ConfigSistema.PrimaryTextColor = "#FFF";
-                        ConfigSistema.SecondaryTextColor = "#FFF";
-                        ConfigSistema.TertiaryTextColor = "#FFF";
-                        ConfigSistema.QuaternaryTextColor = "#8148AB";
-                    }
-
-                    SQLiteHelper.InsertOrReplace(ConfigSistema);
-
-                    App.CarregarTema(ConfigSistema);
-
-                    PrimaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["PrimaryColor"]);
-                    PrimaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["PrimaryTextColor"]);
-                    SecondaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["SecondaryColor"]);
-                    SecondaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["SecondaryTextColor"]);
-                    TertiaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["TertiaryColor"]);
-                    TertiaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["TertiaryTextColor"]);
-                    QuaternaryColor = (Color)(Xamarin.Forms.Application.Current.Resources["QuaternaryColor"]);
-                    QuaternaryTextColor = (Color)(Xamarin.Forms.Application.Current.Resources["QuaternaryTextColor"]);
-
-                    DependencyService.Get<IApplication>().AlterarCorNavBar(SecondaryColor);
-                }
-                else if (opcoesPage.Selecionado == opcaoSair)
-                {
-                    // Replacing MainPage drops the whole navigation stack.
-                    Application.Current.MainPage = new NavigationPage(new LoginPage());
-                    DependencyService.Get<IApplication>().AlterarCorNavBar(PrimaryColor);
-                }
-            };
             BtnMenuEscolher.Clicked += async (send, eve) =>
             {
                 // Pressing the menu for the screen already shown does nothing, so the transition
@@ -278,681 +283,11 @@ namespace ElreTo.Pages.Home
                     });
                 });
             };
-            BtnEncerradosPage.Clicked += (send, eve) =>
-            {
-                Application.Current.MainPage.Navigation.PushAsync(
-                    new InventarioPage(ConfigSistema, true)
-                );
-            };
-
-            BtnBuscarMercadoria.Clicked += async (send, eve) =>
-            {
-                MensagemHelper.ExibirLoading(ConfigSistema);
-
-                var lerCodigoBarras = ElreTo.Utils.Definicao.ExecutarFuncao(() =>
-                 {
-                     ConsultarMercadoria(TxtCodigoBarrasPesquisa.Text.IsNullOrEmpty());
-                 },
-                 Definicao.FALHA_REQUISAO,
-                 "Não foi possível consultar a mercadoria!");
-
-                MensagemHelper.OcultarLoading();
-
-                if (lerCodigoBarras == Definicao.FALHA_REQUISAO)
-                {
-                    await MensagemHelper.ExibirMensagem(ConfigSistema,
-                        "Não foi possível realizar a consulta da mercadoria, tente novamente mais tarde.",
-                        "Falha ao carregar dados!",
-                        "Ok",
-                        "",
-                        AlertLevel.Error);
-                }
-            };
-
-            BtnPesquisarInventario.Clicked += async (send, eve) =>
-            {
-                MensagemHelper.ExibirLoading(ConfigSistema);
-                List<MercadoriaInventario> ListaMercadoriaTemp = new List<MercadoriaInventario>();
-
-                var busca = ElreTo.Utils.Definicao.ExecutarFuncao(() =>
-                {
-                    ListaMercadoriaTemp = MercadoriaInventario.GetPorBarras(ConfigSistema.IdEmpresa, Inventario.Id, TxtCodigoBarrasInventario.Text);
-                },
-                Definicao.FALHA_REQUISAO,
-                "Não foi possível realizar as pesquisas de mercadorias!");
-
-                if (busca == Definicao.FALHA_REQUISAO || ListaMercadoriaTemp == null || ListaMercadoriaTemp.Count == 0)
-                {
-                    await MensagemHelper.ExibirMensagem(ConfigSistema,
-                        "Esta mercadoria não foi contada.",
-                        "Busca sem resultados");
-                }
-                else
-                {
-                    // Task.Run only leaves the caller's context. Every control change inside still
-                    // runs on the main thread through InvokeOnMainThreadAsync.
-                    await Task.Run(
-                        async () =>
-                        {
-                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                 async () =>
-                                 {
-                                     // The list slides 1400 units off to the left, its ItemsSource
-                                     // is swapped, and it slides back in. The reload therefore
-                                     // happens out of sight.
-                                     await Task.WhenAll(new List<Task>
-                                     {
-                                         LtvEncontrada.TranslateTo(-1400,LtvEncontrada.TranslationY,600,Easing.CubicIn),
-                                     });
-
-                                     ListMercadoriaInventario.ItemsSource = ListaMercadoriaTemp;
-                                     ListMercadoriaInventario.SelectedItem = null;
-
-                                     await Task.WhenAll(new List<Task>
-                                     {
-                                         LtvEncontrada.TranslateTo(0,LtvEncontrada.TranslationY,450,Easing.CubicOut),
-                                     });
-
-                                     MensagemHelper.OcultarLoading();
-                                 });
-                        }
-                    );
-
-                    // Only a single match opens the detail view with a photo. Two or more matches
-                    // stay in the list only.
-                    if (ListaMercadoriaTemp.Count == 1)
-                    {
-                        var mercadoriaInventario = ListaMercadoriaTemp.First();
-
-                        var maFoto = await mercadoriaInventario.GetFotos(ConfigSistema.IdEmpresa, 1);
-                        // With no stored photo, remote photo URLs are fetched, downloads start,
-                        // and a looping placeholder animation fills the slot. With a stored photo,
-                        // the first local file is shown directly.
-                        if (maFoto.Count == 0)
-                        {
-                            MensagemHelper.ExibirLoading(ConfigSistema);
-
-                            var getFoto = ElreTo.Utils.Definicao.ExecutarFuncao(() => 
-                            {
-                                string[] lsFotos = null;
-                                // With UrlFoto set to "OCULTAR", the URL is built from the
-                                // barcode's hash code plus "_1.png". The same hash is passed to
-                                // BaixarImagem, so both use one key.
-                                if (Settings.UrlFoto == "OCULTAR")
-                                {
-                                    var tpUrlFoto = $"{WS.ServiceWrapper.UrlFotos(ConfigSistema)}/{mercadoriaInventario.CodigoBarras.GetHashCode()}_1.png";
-                                    lsFotos = new WS.ServiceWrapper(
-                                        ConfigSistema
-                                    ).GetFotoMeuErp(tpUrlFoto, ElreTo.Utils.Definicao.QtdMaximaFoto);
-                                }
-                                else
-                                {
-                                    // The barcode text is parsed as a query string so that a "ret"
-                                    // parameter can replace the reference. For "7891234567890"
-                                    // there is no key, param["ret"] is null and Referencia is
-                                    // used. For "x=1&ret=42", 42 is used instead. A non-numeric
-                                    // ret makes int.Parse throw inside the action given to
-                                    // ExecutarFuncao.
-                                    var param = HttpUtility.ParseQueryString(mercadoriaInventario.CodigoBarras);
-
-                                    lsFotos = new WS.ServiceWrapper(
-                                        ConfigSistema
-                                    ).GetFoto(
-                                        mercadoriaInventario.DescricaoMercadoria,
-                                        string.IsNullOrEmpty(param["ret"]) ? mercadoriaInventario.Referencia : int.Parse(param["ret"]),
-                                        mercadoriaInventario.CorMercadoria,
-                                        mercadoriaInventario.ResumoTamanhoMercadoria,
-                                        ElreTo.Utils.Definicao.QtdMaximaFoto
-                                    );
-                                }
-
-                                if (lsFotos != null)
-                                {
-                                    var imgUrlSvgGenerico = Application.Current.Resources["img_generico"] as string;
-
-                                    foreach (var itemFoto in lsFotos)
-                                    {
-                                        var url = new Uri(itemFoto);
-                                        var file_path = url.AbsolutePath;
-                                        var file_type = file_path.Substring(file_path.LastIndexOf(".") + 1);
-                                        var file_name = file_path.Substring(file_path.LastIndexOf("/") + 1);
-
-                                        // The generic placeholder URL from the app resources is
-                                        // never downloaded. Only other URLs whose last path
-                                        // segment is not "png" reach BaixarImagem.
-                                        if (imgUrlSvgGenerico != itemFoto && file_name != "png")
-                                        {
-                                            BaixarImagem(itemFoto, file_name, mercadoriaInventario.CodigoBarras.GetHashCode(), ElreTo.Utils.Definicao.QtdMaximaFoto);
-                                        }
-                                    }
-                                }
-                            }, Definicao.FALHA_REQUISAO);
-
-                            // RepeatCount -1 keeps the animation looping. Its visibility follows
-                            // this page's CarregaFoto property, and GrdFoto gets the page as its
-                            // BindingContext.
-                            var imgGenerico = new AnimationView
-                            {
-                                Animation = "produto_generico.json",
-                                AutoPlay = true,
-                                RepeatCount = -1,
-                            };
-                            imgGenerico.BackgroundColor = (Color)Application.Current.Resources["PrimaryColor"];
-                            imgGenerico.SetBinding(Image.IsVisibleProperty, new Binding("CarregaFoto"));
-
-                            // Each opened item adds one view to RlyConteudo. Confirming the item
-                            // in BtnConfirmarPesquisa clears these children again.
-                            RlyConteudo.Children.Add(imgGenerico, 0, 0);
-
-                            GrdFoto.BindingContext = this;
-
-                            GrdMercadoria.IsVisible = true;
-                            LtvEncontrada.IsVisible = false;
-                            GrdInventario.IsVisible = false;
-                            GrdAuditoria.IsVisible = false;
-                            GrdPesquisa.IsVisible = false;
-
-                            BtnAdicionar.IsVisible = false;
-                            BtnEnviar.IsVisible = false;
-
-                            if (TipoTela == Tela.Inventario)
-                            {
-                                BtnConfirmarPesquisa.IsVisible = true;
-                            }
-                            else if (TipoTela == Tela.Pesquisa)
-                            {
-                                BtnConfirmarPesquisa.IsVisible = true;
-                                ListMercadoria.Margin = new Thickness(0, 265, 0, 0);
-                            }
-
-                            // These are the start values for the entrance animation below. The
-                            // confirm button begins 100 units lower, five times larger and half
-                            // transparent. The list begins at 75 % size and 25 % opacity. All of
-                            // them ease back to scale 1, opacity 1 and translation 0 together.
-                            BtnEncerrados.TranslationY = 100;
-                            
-                            BtnConfirmarPesquisa.TranslationY = 100;
-                            BtnConfirmarPesquisa.Scale = 5;
-                            BtnConfirmarPesquisa.Opacity = 0.5;
-
-                            ListMercadoria.Scale = 0.75;
-                            ListMercadoria.Opacity = 0.25;
-                            // After this, ListMecadoriaAnima holds only ListMercadoria, so StLista
-                            // is that same view.
-                            ListMecadoriaAnima.Clear();
-                            
-                            ListMecadoriaAnima.Add(ListMercadoria);
-
-                            var StLista = ListMecadoriaAnima.First();
-
-                            await Task.Run(
-                                async () =>
-                                {
-                                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                         async () =>
-                                         {
-                                             List<Task> ltLista = new List<Task>();
-
-                                             ltLista.Add(StLista.ScaleTo(1, 300, Easing.CubicInOut));
-                                             ltLista.Add(StLista.FadeTo(1, 300, Easing.CubicInOut));
-
-                                             ltLista.Add(BtnConfirmarPesquisa.FadeTo(1, 150, Easing.CubicInOut));
-                                             ltLista.Add(BtnConfirmarPesquisa.TranslateTo(0, 0, 150, Easing.CubicInOut));
-                                             ltLista.Add(BtnConfirmarPesquisa.ScaleTo(1, 150, Easing.CubicInOut));
-
-                                             if (TipoTela == Tela.Inventario)
-                                             {
-                                                 ltLista.Add(BtnEncerrados.TranslateTo(0,0,150,Easing.CubicOut));
-                                             }
-
-                                             await Task.WhenAll(ltLista);
-
-                                             MensagemHelper.OcultarLoading();
-                                         }
-                                    );
-                                }
-                            );
-                        }
-                        else
-                        {
-                            MensagemHelper.OcultarLoading();
-
-                            if (TipoTela == Tela.Inventario)
-                            {
-                                var imagemProduto = new Image
-                                {
-                                    Source = ImageSource.FromFile(maFoto.First().Foto),
-                                    Margin = new Thickness(0),
-                                    Aspect = Aspect.AspectFill,
-                                };
-                                imagemProduto.BackgroundColor = (Color)Application.Current.Resources["PrimaryColor"];
-
-                                RlyConteudo.Children.Add(imagemProduto, 0, 0);
-
-                                GrdFoto.BindingContext = this;
-
-                                GrdMercadoria.IsVisible = true;
-                                LtvEncontrada.IsVisible = false;
-                                GrdInventario.IsVisible = false;
-                                GrdAuditoria.IsVisible = false;
-                                GrdPesquisa.IsVisible = false;
-
-                                if (TipoTela == Tela.Inventario)
-                                {
-                                    BtnConfirmarPesquisa.IsVisible = true;
-                                }
-
-                                BtnEncerrados.TranslationY = 100;
-
-                                ListMercadoria.ItemsSource = new List<MercadoriaInventario> { mercadoriaInventario };
-                                ListMercadoria.Margin = new Thickness(0, 265, 0, 0);
-
-                                BtnConfirmarPesquisa.TranslationY = 100;
-                                BtnConfirmarPesquisa.Scale = 5;
-                                BtnConfirmarPesquisa.Opacity = 0.5;
-
-                                ListMercadoria.Scale = 0.75;
-                                ListMercadoria.Opacity = 0.25;
-
-                                ListMecadoriaAnima.Clear();
-                                ListMecadoriaAnima.Add(ListMercadoria);
-
-                                var StLista = ListMecadoriaAnima.First();
-                                
-                                await Task.Run(
-                                    async () =>
-                                    {
-                                        await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                             async () =>
-                                             {
-                                                 List<Task> ltLista = new List<Task>();
-
-                                                 ltLista.Add(StLista.ScaleTo(1, 300, Easing.CubicInOut));
-                                                 ltLista.Add(StLista.FadeTo(1, 300, Easing.CubicInOut));
-
-                                                 ltLista.Add(BtnConfirmarPesquisa.FadeTo(1, 150, Easing.CubicInOut));
-                                                 ltLista.Add(BtnConfirmarPesquisa.TranslateTo(0, 0, 150, Easing.CubicInOut));
-                                                 ltLista.Add(BtnConfirmarPesquisa.ScaleTo(1, 150, Easing.CubicInOut));
-
-                                                 if (TipoTela == Tela.Inventario)
-                                                 {
-                                                     ltLista.Add(BtnEncerrados.TranslateTo(0, 0, 150, Easing.CubicOut));
-                                                 }
-
-                                                 await Task.WhenAll(ltLista);
-
-                                                 MensagemHelper.OcultarLoading();
-                                             }
-                                        );
-                                    }
-                                );
-                            }
-                        }
-                    }
-                    else
-                    {
-                        MensagemHelper.OcultarLoading();
-                    }
-                }
-            };
-            BtnPesquisarAuditoria.Clicked += async (send, eve) =>
-            {
-                MensagemHelper.ExibirLoading(ConfigSistema);
-                List<Mercadoria> ListaMercadoriaTemp = new List<Mercadoria>();
-
-                var verificacao = ElreTo.Utils.Definicao.ExecutarFuncao(() =>
-                {
-                    // With the checkbox set, the lookup goes to the product catalogue under
-                    // ConfigSistemaSync.IdEmpresa and expands the first match with
-                    // ObterTreeMercadorias. No match gives an empty list, which leads to the "not
-                    // found" message. With the checkbox clear, it lists the counted items of the
-                    // current inventory ordered by Sequencia.
-                    if (ChkMercadoriaMeuErp.IsChecked == true)
-                    {
-                        ListaMercadoriaTemp = Mercadoria.GetPorBarras(ConfigSistemaSync.IdEmpresa, TxtCodigoBarrasAuditoria.Text).FirstOrDefault()?.ObterTreeMercadorias(ConfigSistemaSync.IdEmpresa) ?? new List<Mercadoria>();
-                    }
-                    else
-                    {
-                        ListaMercadoriaTemp = MercadoriaInventario.GetPorBarras(
-                            ConfigSistema.IdEmpresa,
-                            Inventario.Id,
-                            TxtCodigoBarrasAuditoria.Text
-                        ).OrderBy(c => c.Sequencia).ToList();
-                    }
-                },
-                Definicao.FALHA_VERIFICACAO,
-                "Não foi possível realizar a verificação de mercadoria!");
-
-                if (verificacao == Definicao.FALHA_VERIFICACAO || ListaMercadoriaTemp == null || ListaMercadoriaTemp.Count == 0)
-                {
-                    await MensagemHelper.ExibirMensagem(ConfigSistema,
-                        "Mercadoria não encontrada no sistema.",
-                        "Verificação de código de barras");
-                }
-                else
-                {
-                    await Task.Run(
-                        async () =>
-                        {
-                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                async () =>
-                                {
-                                    await Task.WhenAll(new List<Task>
-                                     {
-                                         LtvEncontrada.TranslateTo(-1400,LtvEncontrada.TranslationY,600,Easing.CubicIn),
-                                     });
-
-                                    ListMercadoriaAuditoria.ItemsSource = ListaMercadoriaTemp;
-                                    ListMercadoriaAuditoria.SelectedItem = null;
-
-                                    await Task.WhenAll(new List<Task>
-                                     {
-                                         LtvEncontrada.TranslateTo(0,LtvEncontrada.TranslationY,450,Easing.CubicOut),
-                                     });
-
-                                    MensagemHelper.OcultarLoading();
-                                });
-                        }
-                    );
-
-                    // As in inventory, only a single match opens the photo detail view.
-                    if (ListaMercadoriaTemp.Count == 1)
-                    {
-                        var mercadoria = ListaMercadoriaTemp.First();
-
-                        var maFoto = await mercadoria.GetFotos(ConfigSistema.IdEmpresa, 1);
-                        if (maFoto.Count == 0)
-                        {
-                            MensagemHelper.ExibirLoading(ConfigSistema);
-
-                            var getFoto = ElreTo.Utils.Definicao.ExecutarFuncao(() =>
-                            {
-                                string[] lsFotos = null;
-                                if (Settings.UrlFoto == "OCULTAR")
-                                {
-                                    var tpUrlFoto = $"{WS.ServiceWrapper.UrlFotos(ConfigSistema)}/{mercadoria.CodigoBarras.GetHashCode()}_1.png";
-                                    lsFotos = new WS.ServiceWrapper(
-                                        ConfigSistema
-                                    ).GetFotoMeuErp(tpUrlFoto, ElreTo.Utils.Definicao.QtdMaximaFoto);
-                                }
-                                else
-                                {
-                                    var param = HttpUtility.ParseQueryString(mercadoria.CodigoBarras);
-
-                                    lsFotos = new WS.ServiceWrapper(
-                                        ConfigSistema
-                                    ).GetFoto(
-                                        mercadoria.DescricaoProduto,
-                                        string.IsNullOrEmpty(param["ret"]) ? int.Parse(mercadoria.Referencia) : int.Parse(param["ret"]),
-                                        mercadoria.CorMercadoria,
-                                        mercadoria.ResumoTamanhoMercadoria,
-                                        ElreTo.Utils.Definicao.QtdMaximaFoto
-                                    );
-                                }
-                                if (lsFotos != null)
-                                {
-                                    var imgUrlSvgGenerico = Application.Current.Resources["img_generico"] as string;
-
-                                    foreach (var itemFoto in lsFotos)
-                                    {
-                                        var url = new Uri(itemFoto);
-                                        var file_path = url.AbsolutePath;
-                                        var file_type = file_path.Substring(file_path.LastIndexOf(".") + 1);
-                                        var file_name = file_path.Substring(file_path.LastIndexOf("/") + 1);
-
-                                        if (imgUrlSvgGenerico != itemFoto && file_name != "png")
-                                        {
-                                            BaixarImagem(itemFoto, file_name, mercadoria.CodigoBarras.GetHashCode(), ElreTo.Utils.Definicao.QtdMaximaFoto);
-                                        }
-                                    }
-                                }
-                            }, Definicao.FALHA_REQUISAO);
-
-                            var imgGenerico = new AnimationView
-                            {
-                                Animation = "produto_generico.json",
-                                AutoPlay = true,
-                                RepeatCount = -1,
-                            };
-                            imgGenerico.BackgroundColor = (Color)Application.Current.Resources["PrimaryColor"];
-                            imgGenerico.SetBinding(Image.IsVisibleProperty, new Binding("CarregaFoto"));
-
-                            RlyConteudo.Children.Add(imgGenerico, 0, 0);
-
-                            GrdFoto.BindingContext = this;
-                            
-                            GrdMercadoria.IsVisible = true;
-                            LtvEncontrada.IsVisible = false;
-                            GrdInventario.IsVisible = false;
-                            GrdAuditoria.IsVisible = false;
-                            GrdPesquisa.IsVisible = false;
-
-                            BtnAdicionar.IsVisible = false;
-                            BtnEnviar.IsVisible = false;
-
-                            if (TipoTela == Tela.Auditoria)
-                            {
-                                BtnConfirmarPesquisa.IsVisible = true;
-                            }
-
-                            BtnEncerrados.TranslationY = 100;
-
-                            ListMercadoria.Margin = new Thickness(0, 265, 0, 0);
-
-                            BtnConfirmarPesquisa.TranslationY = 100;
-                            BtnConfirmarPesquisa.Scale = 5;
-                            BtnConfirmarPesquisa.Opacity = 0.5;
-
-                            ListMercadoria.ScaleX = 0.75;
-                            ListMercadoria.ScaleY = 0.75;
-                            ListMercadoria.Opacity = 0.25;
-
-                            ListMecadoriaAnima.Clear();
-                            ListMecadoriaAnima.Add(ListMercadoria);
-
-                            var StLista = ListMecadoriaAnima.First();
-
-                            await Task.Run(
-                                async () =>
-                                {
-                                    await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                         async () =>
-                                         {
-                                             List<Task> ltLista = new List<Task>();
-
-                                             ltLista.Add(StLista.ScaleTo(1, 300, Easing.CubicInOut));
-                                             ltLista.Add(StLista.FadeTo(1, 300, Easing.CubicInOut));
-
-                                             ltLista.Add(BtnConfirmarPesquisa.FadeTo(1, 150, Easing.CubicInOut));
-                                             ltLista.Add(BtnConfirmarPesquisa.TranslateTo(0, 0, 150, Easing.CubicInOut));
-                                             ltLista.Add(BtnConfirmarPesquisa.ScaleTo(1, 150, Easing.CubicInOut));
-
-                                             if (TipoTela == Tela.Inventario)
-                                             {
-                                                 ltLista.Add(BtnEncerrados.TranslateTo(0, 0, 150, Easing.CubicOut));
-                                             }
-
-                                             await Task.WhenAll(ltLista);
-
-                                             MensagemHelper.OcultarLoading();
-                                         }
-                                    );
-                                }
-                            );
-                        }
-                        else
-                        {
-                            MensagemHelper.OcultarLoading();
-
-                            if (TipoTela == Tela.Auditoria)
-                            {
-                                var imagemProduto = new Image
-                                {
-                                    Source = ImageSource.FromFile(maFoto.First().Foto),
-                                    Margin = new Thickness(0),
-                                    Aspect = Aspect.AspectFill,
-                                };
-                                imagemProduto.BackgroundColor = (Color)Application.Current.Resources["PrimaryColor"];
-
-                                RlyConteudo.Children.Add(imagemProduto, 0, 0);
-
-                                GrdFoto.BindingContext = this;
-
-                                GrdMercadoria.IsVisible = true;
-                                LtvEncontrada.IsVisible = false;
-                                GrdInventario.IsVisible = false;
-                                GrdAuditoria.IsVisible = false;
-                                GrdPesquisa.IsVisible = false;
-
-                                if (TipoTela == Tela.Inventario)
-                                {
-                                    BtnConfirmarPesquisa.IsVisible = true;
-                                }
-
-                                BtnEncerrados.TranslationY = 100;
-
-                                ListMercadoria.ItemsSource = new List<Mercadoria> { mercadoria };
-                                ListMercadoria.Margin = new Thickness(0, 265, 0, 0);
-
-                                BtnConfirmarPesquisa.TranslationY = 100;
-                                BtnConfirmarPesquisa.Scale = 5;
-                                BtnConfirmarPesquisa.Opacity = 0.5;
-
-                                ListMercadoria.Scale = 0.75;
-                                ListMercadoria.Opacity = 0.25;
-
-                                ListMecadoriaAnima.Clear();
-                                ListMecadoriaAnima.Add(ListMercadoria);
-
-                                var StLista = ListMecadoriaAnima.First();
-
-                                await Task.Run(
-                                    async () =>
-                                    {
-                                        await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                             async () =>
-                                             {
-                                                 List<Task> ltLista = new List<Task>();
-
-                                                 ltLista.Add(StLista.ScaleTo(1, 300, Easing.CubicInOut));
-                                                 ltLista.Add(StLista.FadeTo(1, 300, Easing.CubicInOut));
-
-                                                 ltLista.Add(BtnConfirmarPesquisa.FadeTo(1, 150, Easing.CubicInOut));
-                                                 ltLista.Add(BtnConfirmarPesquisa.TranslateTo(0, 0, 150, Easing.CubicInOut));
-                                                 ltLista.Add(BtnConfirmarPesquisa.ScaleTo(1, 150, Easing.CubicInOut));
-
-                                                 if (TipoTela == Tela.Inventario)
-                                                 {
-                                                     ltLista.Add(BtnEncerrados.TranslateTo(0, 0, 150, Easing.CubicOut));
-                                                 }
-
-                                                 await Task.WhenAll(ltLista);
-
-                                                 MensagemHelper.OcultarLoading();
-                                             }
-                                        );
-                                    }
-                                );
-                            }
-                        }
-                    }
-                    else
-                    {
-                        MensagemHelper.OcultarLoading();
-                    }
-                }
-            };
-            BtnScannerAuditoria.Clicked += async (send, eve) =>
-            {
-                await Navigation.PushPopupAsync(new LeituraCameraPopUp((s=>{ }), VoltarBarras2, "inventário"));
-            };
-
-            BtnConfirmarPesquisa.Clicked += async (send, eve) =>
-            {
-                MensagemHelper.ExibirLoading(ConfigSistema);
-
-                var sucesso = false;
-                var etapa1 = Definicao.ExecutarFuncao(() => {
-                    // The typed quantity is parsed with ToNumeroDecimal and added to the inventory
-                    // held by ConfigSistema.
-                    sucesso = ConfigSistema.Inventario.AdicionarMercadoria(TxtCodigoBarrasPesquisa.Text.IsNullOrEmpty(), TxtQuantidadeContada.Text.ToNumeroDecimal(), false)?.Sucesso == true;
-                });
-
-                MensagemHelper.OcultarLoading();
-                if (etapa1 != Definicao.SUCESSO)
-                {
-                    await MensagemHelper.ExibirMensagem(ConfigSistema,
-                        "Não foi possível incluir a mercadoria no inventário, tente novamente mais tarde.",
-                        "Falha ao incluir mercadoria!",
-                        "Ok",
-                        "",
-                        AlertLevel.Error);
-                }
-                else
-                {
-                    await Task.Run(
-                        async () =>
-                        {
-                            await Xamarin.Forms.Device.InvokeOnMainThreadAsync(
-                                 async () =>
-                                 {
-                                     // The photo panel slides out before its content is cleared
-                                     // and the found list slides back in.
-                                     await Task.WhenAll(new List<Task> {
-                                         GrdFoto.TranslateTo(-1400,GrdMercadoria.TranslationY,600,Easing.CubicIn)
-                                     });
-
-                                     LtvEncontrada.IsVisible = true;
-
-                                     // Inventory and the other screens play the two sounds in
-                                     // opposite cases.
-                                     if (TipoTela == Tela.Inventario)
-                                     {
-                                         if (!string.IsNullOrEmpty(TxtCodigoBarrasPesquisa.Text.IsNullOrEmpty()))
-                                             BarcodeType.Play();
-                                         else
-                                             SelectSound.Play();
-                                     }
-                                     else
-                                     {
-                                         if (!string.IsNullOrEmpty(TxtCodigoBarrasPesquisa.Text.IsNullOrEmpty()))
-                                             SelectSound.Play();
-                                         else
-                                             BarcodeType.Play();
-                                     }
-
-                                     RlyConteudo.Children.Clear();
-                                     GrdMercadoria.IsVisible = false;
-                                     GrdPesquisa.IsVisible = false;
-
-                                     await Task.WhenAll(new List<Task> {
-                                         LtvEncontrada.TranslateTo(0,LtvEncontrada.TranslationY,450,Easing.CubicOut),
-                                     });
-
-                                     BtnEncerrados.TranslationY = 0;
-                                     BtnAdicionar.TranslationY = 0;
-
-                                     // 350 is the list offset for the list view. The detail view
-                                     // sets it to 265.
-                                     ListMercadoria.Margin = new Thickness(0, 350, 0, 0);
-
-                                     BtnAdicionar.IsVisible = true;
-                                     BtnEnviar.IsVisible = true;
-
-                                     BtnConfirmarPesquisa.IsVisible = false;
-
-                                     MensagemHelper.OcultarLoading();
-                                 }
-                            );
-                        }
-                    );
-                }
-            };
             BtnEnviar.Clicked += async (send, eve) =>
             {
-                MensagemHelper.ExibirLoading(ConfigSistema);
+                MensagemHelper.ExibirLoading("Enviando...");
 
-                var result = await MensagemHelper.ExibirMensagem(ConfigSistema,
+                var result = await MensagemHelper.ExibirMensagem(this,
                     "Tem certeza que deseja enviar as mercadorias para o sistema?",
                     "Atenção",
                     "Sim, Enviar",
@@ -963,7 +298,7 @@ namespace ElreTo.Pages.Home
 
                 if (result)
                 {
-                    MensagemHelper.ExibirLoading(ConfigSistema);
+                    MensagemHelper.ExibirLoading("Enviando...");
                     var limpa = ElreTo.Utils.Definicao.ExecutarFuncao(async () =>
                     {
                         bool Continuar = true;
@@ -980,10 +315,8 @@ namespace ElreTo.Pages.Home
 
                             // Each row becomes an anonymous object, so the JSON property names are
                             // exactly IdEmpresa, IdInventario, ContagemAtual, DataHoraCriacao and
-                            // QuantidadeContada. With ContagemAtual 1 the quantity comes from
-                            // ContagemAnterior1. Any other value, such as 2, takes
-                            // ContagemAnterior2.
-                            var jaMercTemp = LsMercadoria.Select(f => new { f.IdEmpresa, f.IdInventario, f.ContagemAtual, DataHoraCriacao = f.DataCriacao, QuantidadeContada = f.ContagemAtual == 1 ? f.ContagemAnterior1.Quantidade : f.ContagemAnterior2.Quantidade });
+                            // QuantidadeContada, the counted quantity of the line.
+                            var jaMercTemp = LsMercadoria.Select(f => new { f.IdEmpresa, f.IdInventario, ContagemAtual = f.IdContagem, DataHoraCriacao = f.DataHora, QuantidadeContada = f.Qtd });
 
                             EmpresaModel emp = EmpresaModel.Get();
 
@@ -1040,7 +373,7 @@ namespace ElreTo.Pages.Home
                                 // whichever thread resumes after the awaits above.
                                 Device.BeginInvokeOnMainThread(() =>
                                 {
-                                    App.AlterarTela(new InventarioPage(ConfigSistema));
+                                    App.AlterarTela(new HomePage());
                                 });
                                 return;
                             }
@@ -1235,29 +568,29 @@ namespace ElreTo.Pages.Home
 
                 ISimpleAudioPlayer player = null;
 
-                // With the search grid showing, BarcodeType plays outside audit and InvalidType
+                // With the search grid showing, AudioBeep plays outside audit and AudioFail
                 // plays in audit. With the grid hidden, the roles swap. Either sound plays only
                 // for a valid EAN-13.
                 if (GrdPesquisa.IsVisible == true)
                 {
                     if (TipoTela != Tela.Auditoria)
                     {
-                        player = BarcodeType;
+                        player = AudioBeep;
                     }
                     else if (TipoTela == Tela.Auditoria)
                     {
-                        player = InvalidType;
+                        player = AudioFail;
                     }
                 }
                 else
                 {
                     if (TipoTela != Tela.Auditoria)
                     {
-                        player = InvalidType;
+                        player = AudioFail;
                     }
                     else if (TipoTela == Tela.Auditoria)
                     {
-                        player = BarcodeType;
+                        player = AudioBeep;
                     }
                 }
 
@@ -1284,7 +617,7 @@ namespace ElreTo.Pages.Home
                 }
                 else
                 {
-                    await MensagemHelper.ExibirMensagem(ConfigSistema, $"Código de barras inválido: {barras}");
+                    await MensagemHelper.ExibirMensagem(this, $"Código de barras inválido: {barras}");
                 }
         }
 
@@ -1330,33 +663,13 @@ namespace ElreTo.Pages.Home
                 if (numerico)
                 {
                     retorno = "Moeda no código de barras";
-                    await MensagemHelper.ExibirMensagem(ConfigSistema, retorno);
+                    await MensagemHelper.ExibirMensagem(this, retorno);
                 }
                 else if (TxtCodigoBarrasInventario.Text.Length > 0)
                 {
                     retorno = $"Código de barras inválido: {numero}";
-                    await MensagemHelper.ExibirMensagem(ConfigSistema, retorno);
+                    await MensagemHelper.ExibirMensagem(this, retorno);
                 }
-            }
-        }
-
-        async void Atualizar()
-        {
-            // The embedded resource name is the default namespace, then the folder, then the file:
-            // ElreTo.Resources.velocimetro.mp3.
-            using (Stream stream = Application.Current.GetType().GetTypeInfo().Assembly.GetManifestResourceStream($"ElreTo.Resources.velocimetro.mp3"))
-            {
-                var player = CrossSimpleAudioPlayer.Current;
-                player.Load(stream);
-                player.Play();
-            }
-            // SetupApp(false) runs while the sound plays. The 500 ms wait below happens once, and
-            // only if playback is still running after it returns.
-            SQLiteHelper.SetupApp(false);
-
-            if (CrossSimpleAudioPlayer.Current.IsPlaying)
-            {
-                await Task.Delay(500);
             }
         }
     }

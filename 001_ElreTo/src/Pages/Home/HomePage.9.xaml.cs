@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ElreTo.Pages.Home
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class HomePage : ContentPage
 	{
 	}

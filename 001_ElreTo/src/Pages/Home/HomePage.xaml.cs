@@ -1,4 +1,4 @@
-using ElreTo.Pages.Ajustes;
+using ElreTo.Pages.Config;
 using ElreTo.Pages.Comum;
 using ElreTo.Pages.Inventario;
 using ElreTo.Utils.Extensions;
@@ -31,6 +31,10 @@ namespace ElreTo.Pages.Home
         public HomePage()
         {
             this.InitializeComponent();
+            ClvInventario.ItemTemplate = new DataTemplate(CriarItemInventario);
+            LoadCollectionViewStyle();
+            ClvAuditoria.ItemTemplate = CreateMercadoriaAuditoriaTemplate();
+            LtvMercadoria.ItemTemplate = CreateMercadoriaItemTemplate();
 
             Utils.Logger.AberturaPagina("HomePage");
             this.BindingContext = this;
@@ -135,7 +139,7 @@ namespace ElreTo.Pages.Home
                 FrmAuditoria.BackgroundColor = (Color)primaryColor;
                 FrmAjustes.BackgroundColor = (Color)secondaryColor;
             });
-            await Navigation.PushAsync(new AjustesPage());
+            await Navigation.PushAsync(new ConfigPage());
         }
 
         public void CarregarInventarios(bool carregarEncerrados)

@@ -54,6 +54,21 @@ namespace ElreTo.Utils.Extensions
         }
 
         /// <summary>
+        /// Treze dígitos cujo último é o dígito verificador do EAN-13 (pesos 1 e 3 alternados).
+        /// </summary>
+        internal static bool IsEan13(this string str)
+        {
+            if (str == null || str.Length != 13 || !str.All(char.IsDigit))
+                return false;
+
+            int soma = 0;
+            for (int i = 0; i < 12; i++)
+                soma += (str[i] - '0') * (i % 2 == 0 ? 1 : 3);
+
+            return (10 - soma % 10) % 10 == str[12] - '0';
+        }
+
+        /// <summary>
         /// On iOS the input must be dd/MM/yyyy with at least 10 characters, and comes back as
         /// MM/dd/yyyy. Other platforms get it unchanged.
         /// </summary>
