@@ -6,7 +6,6 @@ namespace ElreTo.Droid {
 	/// <summary>
 	///  Helper class that holds all assigned resource ids
 	/// </summary>
-	[System.CodeDom.Compiler.GeneratedCodeAttribute("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource {
 		
 		

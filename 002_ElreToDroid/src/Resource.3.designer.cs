@@ -5,7 +5,6 @@ namespace ElreTo.Droid
 	/// <summary>
 	///  This should not be referenced from user code directly, please use R.* instead.
 	/// </summary>
-	[global::System.CodeDom.Compiler.GeneratedCodeAttribute ("Xamarin.Android.Build.Tasks", "13.2.2.120")]
 	public partial class Resource
 	{
 

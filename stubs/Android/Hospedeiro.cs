@@ -41,6 +41,8 @@ public static class Hospedeiro
 		Pasta = Path.GetFullPath(pasta);
 		Directory.CreateDirectory(Pasta);
 		Environment.SetEnvironmentVariable("HOME", Pasta);
+		// The app's private files (SpecialFolder.Personal) are HOME/Documents here, which must exist.
+		Directory.CreateDirectory(Path.Combine(Pasta, "Documents"));
 		Impressoras.Clear();
 		Impressoras.AddRange((Environment.GetEnvironmentVariable("ELRETO_IMPRESSORAS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries));
 		Intents.Clear();
