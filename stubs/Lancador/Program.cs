@@ -15,7 +15,7 @@ Console.WriteLine("servidor: " + servidor.Url);
 
 Hospedeiro.Preparar(Path.Combine(raiz, ".run"));
 Executar(() => Hospedeiro.Lancar(typeof(ElreTo.Droid.MainActivity).Assembly));
-Console.Write(Hospedeiro.Descrever());
+Mostrar();
 
 string linha;
 while (!Hospedeiro.Encerrado && (linha = Console.ReadLine()) != null)
@@ -38,7 +38,15 @@ while (!Hospedeiro.Encerrado && (linha = Console.ReadLine()) != null)
 			Console.WriteLine("comandos: tap <nome ou texto> | item <n> | type <campo> <texto> | scan <código> | back | quit");
 			continue;
 	}
+	Mostrar();
+}
+
+// The screen, then the snackbars shown since the last line.
+static void Mostrar()
+{
 	Console.Write(Hospedeiro.Descrever());
+	var exibidas = Xamarin.CommunityToolkit.Extensions.SnackBarExtensions.Exibidas;
+	for (; Avisos.Vistos < exibidas.Count; Avisos.Vistos++) Console.WriteLine("(aviso) " + exibidas[Avisos.Vistos]);
 }
 
 // What the app throws on the main thread is shown, and the next line goes on (as a crash report would).
@@ -46,4 +54,9 @@ static void Executar(Action acao)
 {
 	try { acao(); }
 	catch (Exception ex) { Console.WriteLine("! " + ex.GetType().Name + ": " + ex.Message); }
+}
+
+static class Avisos
+{
+	public static int Vistos;
 }
