@@ -6,6 +6,7 @@ using ElreTo.Pages.Home.Controls;
 using ElreTo.Pages.Inventario;
 using ElreTo.Pages.Login;
 using ElreTo.Utils;
+using ElreTo.Utils.Extensions;
 using ElreTo.Utils.Interfaces;
 using ElreTo.WS;
 using Plugin.SimpleAudioPlayer;
