@@ -46,6 +46,10 @@ public static class Hospedeiro
 		Impressoras.Clear();
 		Impressoras.AddRange((Environment.GetEnvironmentVariable("ELRETO_IMPRESSORAS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries));
 		Intents.Clear();
+		// The app that ran before ends as on a device: its popups close, its page disappears, its activity pauses.
+		_ = PopupNavigation.Instance.PopAllAsync(false);
+		((IPageController)Xamarin.Forms.Application.Current?.MainPage)?.SendDisappearing();
+		Atual?.Pausar();
 		Atual = null;
 		Encerrado = false;
 		renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
@@ -265,8 +269,9 @@ public static class Hospedeiro
 	{
 		var lista = ListaNaTela() ?? throw new ArgumentException("nenhuma lista na tela");
 		var (item, vista) = Itens(lista)[n - 1];
-		if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
-		else if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		// A tap gesture inside the row takes the touch (as on Android); otherwise the list's own row tap.
+		if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		else if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
 		else ((SelectableItemsView)lista).SelectedItem = item;
 		Processar();
 	}
