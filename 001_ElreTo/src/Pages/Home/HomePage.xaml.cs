@@ -328,7 +328,7 @@ namespace ElreTo.Pages.Home
                             // Cleared on every change so the entry is sent again after being
                             // edited.
                             item.FlagEnviado = false;
-                            Utils.SQLiteHelper.InsertOrReplace(item);
+                            if (item.Id == 0) Utils.SQLiteHelper.Insert(item); else Utils.SQLiteHelper.InsertOrReplace(item);
                             AudioBeep.Play();
                             Vibration.Vibrate();
                             // An item without a description still gets a toast, using empty text.

@@ -182,7 +182,7 @@ namespace ElreTo.Pages.Inventario
                         inv.FlagExcluido = true;
                         // Cleared so the change counts as not yet sent.
                         inv.FlagEnviado = false;
-                        SQLiteHelper.Delete(inv);
+                        SQLiteHelper.InsertOrReplace(inv);
                         Logger.Info(this, "Removido mercadoria: " + inv.IdMercadoriaVariacao + " - " + inv.Descricao);
                     }
                     else
@@ -240,6 +240,8 @@ namespace ElreTo.Pages.Inventario
                 return;
             }
 
+            // Set before the pop: its OnDisappearing completes PopupClosedTask, and the caller reads Finished at once.
+            Finished = true;
             await PopupNavigation.Instance.PopAsync(true);
 
             Finished = true;
