@@ -199,9 +199,10 @@ public static class Hospedeiro
 			case DatePicker d: (Renderer(d) as DatePickerRenderer)?.Control.PerformClick(); break;
 			default:
 				for (var e = elemento; e != null; e = e.Parent)
-					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer toque)
+					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var toques && toques.Count > 0)
 					{
-						toque.SendTapped(v);
+						// Every tap recognizer of the touched view fires (an AnimationBehavior adds its own); a disabled view takes no touch.
+						if (v.IsEnabled) toques.ForEach(t => t.SendTapped(v));
 						break;
 					}
 				break;
@@ -265,8 +266,9 @@ public static class Hospedeiro
 	{
 		var lista = ListaNaTela() ?? throw new ArgumentException("nenhuma lista na tela");
 		var (item, vista) = Itens(lista)[n - 1];
-		if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
-		else if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		// A tap gesture inside the row takes the touch (as on Android); otherwise the list's own row tap.
+		if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		else if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
 		else ((SelectableItemsView)lista).SelectedItem = item;
 		Processar();
 	}
