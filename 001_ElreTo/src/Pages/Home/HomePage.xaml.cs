@@ -83,6 +83,8 @@ namespace ElreTo.Pages.Home
                 BtnScannerInventario.BackgroundColor = (Color)quaternaryColor;
                 ClvInventario.SelectedItem = null;
             });
+            // Deixa também o cabeçalho da contagem aberta, que fica sem inventário.
+            BtnVoltarInventario_Clicked(sender, e);
             CarregarInventarios(VisualizarEncerrados);
         }
 
