@@ -238,14 +238,19 @@ namespace ElreTo.Tests
         public void Abas_InventarioAuditoriaEConfiguracoes()
         {
             using var aparelho = NaHome();
+            Hospedeiro.TocarItem(1);
 
             Hospedeiro.Tocar("FrmAuditoria");
             Assert.True(Ver<VisualElement>("GrdAuditoria").IsVisible);
             Assert.False(Ver<VisualElement>("GrdInventario").IsVisible);
 
+            // Voltar à aba de inventário deixa a contagem aberta: o cabeçalho volta ao da lista.
             Hospedeiro.Tocar("FrmInventario");
+            Hospedeiro.Processar(() => Texto("LblTituloInventario") == "Inventário");
             Assert.True(Ver<VisualElement>("GrdInventario").IsVisible);
             Assert.False(Ver<VisualElement>("GrdAuditoria").IsVisible);
+            Assert.False(Ver<VisualElement>("BtnFiltrarInventario").IsVisible);
+            Assert.True(Ver<VisualElement>("BtnEncerrados").IsVisible);
 
             Hospedeiro.Tocar("FrmAjustes");
             Assert.IsType<ConfigPage>(Hospedeiro.Pagina);
