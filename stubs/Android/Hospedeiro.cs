@@ -203,9 +203,10 @@ public static class Hospedeiro
 			case DatePicker d: (Renderer(d) as DatePickerRenderer)?.Control.PerformClick(); break;
 			default:
 				for (var e = elemento; e != null; e = e.Parent)
-					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer toque)
+					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var toques && toques.Count > 0)
 					{
-						toque.SendTapped(v);
+						// Every tap recognizer of the touched view fires (an AnimationBehavior adds its own); a disabled view takes no touch.
+						if (v.IsEnabled) toques.ForEach(t => t.SendTapped(v));
 						break;
 					}
 				break;
