@@ -40,6 +40,11 @@ namespace Servidor
 
         public string Url { get; private set; }
 
+        /// <summary>
+        /// Cada pedido atendido: rota ("POST /v5/inventario/post") e corpo, na ordem de chegada.
+        /// </summary>
+        public List<(string Rota, string Corpo)> Recebidos { get; } = new();
+
         public ServidorLocal(Dados dados = null)
         {
             Dados = dados ?? Dados.Carregar();
@@ -102,6 +107,7 @@ namespace Servidor
                 string rota = $"{requisicao.HttpMethod} {requisicao.Url.AbsolutePath.TrimEnd('/')}";
                 lock (Dados)
                 {
+                    Recebidos.Add((rota, corpo));
                     resposta = Responder(rota, HttpUtility.ParseQueryString(requisicao.Url.Query), requisicao.Headers[CABECALHO_API], corpo);
                 }
             }

@@ -316,6 +316,7 @@ namespace ElreTo.Pages.Home
                     }
                 });
 
+                await MensagemHelper.OcultarLoading();
                 return;
             }
 
@@ -341,6 +342,17 @@ namespace ElreTo.Pages.Home
 
                     BtnVoltarInventario_Clicked(sender, e);
                     return;
+                }
+
+                // An OK reply marks the page's lines as sent. The pages stay the same while this
+                // runs, because Get pages the stored order before it sorts.
+                if ("OK".Equals(retorno))
+                {
+                    foreach (MercadoriaInventario m in mercadoriaLista)
+                    {
+                        m.FlagEnviado = true;
+                        SQLiteHelper.InsertOrReplace(m);
+                    }
                 }
 
                 skip += limit;
