@@ -199,9 +199,10 @@ public static class Hospedeiro
 			case DatePicker d: (Renderer(d) as DatePickerRenderer)?.Control.PerformClick(); break;
 			default:
 				for (var e = elemento; e != null; e = e.Parent)
-					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer toque)
+					// Every tap gesture of the view fires (a behavior may have added its own).
+					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var toques && toques.Count > 0)
 					{
-						toque.SendTapped(v);
+						foreach (var toque in toques) toque.SendTapped(v);
 						break;
 					}
 				break;
@@ -265,8 +266,9 @@ public static class Hospedeiro
 	{
 		var lista = ListaNaTela() ?? throw new ArgumentException("nenhuma lista na tela");
 		var (item, vista) = Itens(lista)[n - 1];
-		if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
-		else if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		// The tap lands on the gesture the item's template set, if any, otherwise on the list itself.
+		if (Arvore(vista is ViewCell vc ? vc.View : vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		else if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
 		else ((SelectableItemsView)lista).SelectedItem = item;
 		Processar();
 	}

@@ -1,7 +1,7 @@
 // Stand-in for the Android device's launcher: starts the server stand-in on a loopback port, points the
 // app's ERP address at it, launches the app's main launcher activity on the Android stand-in with its
 // storage under .run/, prints the screen, and takes lines:
-//   tap <name or text> | item <n> | type <field> <text> | scan <code> | back | quit
+//   tap <name or text> | item <n> | type <field> <text> | scan <code> | camera <code> | back | quit
 using System;
 using System.IO;
 
@@ -31,11 +31,13 @@ while (!Hospedeiro.Encerrado && (linha = Console.ReadLine()) != null)
 			Executar(() => Hospedeiro.Digitar(campo[0], campo.Length > 1 ? campo[1] : ""));
 			break;
 		case "scan": Executar(() => Hospedeiro.Ler(resto)); break;
+		// A read of the camera view on screen (the scanner popup's), as a QR code.
+		case "camera": Executar(() => { (Hospedeiro.Achar("scanView") as ZXing.Net.Mobile.Forms.ZXingScannerView)?.RaiseScanResult(new ZXing.Result(resto, null, null, ZXing.BarcodeFormat.QR_CODE)); Hospedeiro.Processar(); }); break;
 		case "back": Executar(Hospedeiro.Voltar); break;
 		case "quit": return;
 		case "": Executar(() => Hospedeiro.Processar()); break;
 		default:
-			Console.WriteLine("comandos: tap <nome ou texto> | item <n> | type <campo> <texto> | scan <código> | back | quit");
+			Console.WriteLine("comandos: tap <nome ou texto> | item <n> | type <campo> <texto> | scan <código> | camera <código> | back | quit");
 			continue;
 	}
 	Mostrar();
