@@ -270,6 +270,7 @@ namespace ElreTo.Pages.Config
                 return;
             }
             ConfigSistema.TipoIntegracao = (int)TipoIntegracao.MeuERP;
+            ConfigSistema.IdEmpresa = IdEmpresa;
             EmpresaModel empresa = EmpresaModel.Get() ?? new EmpresaModel();
             empresa.IdOrganizacao = IdOrganizacao;
             empresa.IdEmpresa = IdEmpresa;
@@ -348,6 +349,7 @@ namespace ElreTo.Pages.Config
                 ServiceWrapper serviceWrapper = new ServiceWrapper(ConfigSistema, "");
                 string[] parametros = { CODIGO_INTEGRACAO_API, codigoAPI, CNPJ_CPF, cnpjCpf, EMAIL_API, email };
                 HttpResponseMessage response = await serviceWrapper.GetNoCrypt(ConfigSistema.Host, API_EMPRESA, parametros);
+                await MensagemHelper.OcultarLoading();
 
                 if (((int)response.StatusCode) == 401)
                     MensagemHelper.ExibirMensagem(this, MensagemHelper.FALHA_AUTENTICACAO, MensagemHelper.TITULO_FALHA_AUTENTICACAO, "Ok", "", AlertLevel.Error);
