@@ -83,6 +83,8 @@ namespace ElreTo.Pages.Home
                 BtnScannerInventario.BackgroundColor = (Color)quaternaryColor;
                 ClvInventario.SelectedItem = null;
             });
+            // Deixa também o cabeçalho da contagem aberta, que fica sem inventário.
+            BtnVoltarInventario_Clicked(sender, e);
             CarregarInventarios(VisualizarEncerrados);
         }
 
@@ -328,7 +330,7 @@ namespace ElreTo.Pages.Home
                             // Cleared on every change so the entry is sent again after being
                             // edited.
                             item.FlagEnviado = false;
-                            Utils.SQLiteHelper.InsertOrReplace(item);
+                            if (item.Id == 0) Utils.SQLiteHelper.Insert(item); else Utils.SQLiteHelper.InsertOrReplace(item);
                             AudioBeep.Play();
                             Vibration.Vibrate();
                             // An item without a description still gets a toast, using empty text.
