@@ -48,6 +48,8 @@ public static class Hospedeiro
 		Intents.Clear();
 		Atual = null;
 		Encerrado = false;
+		// A fresh device shows no popup (a previous run may have left some on the stack).
+		PopupNavigation.Instance.PopAllAsync(false);
 		renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
 		FilaPrincipal.Assumir();
 	}
@@ -199,9 +201,10 @@ public static class Hospedeiro
 			case DatePicker d: (Renderer(d) as DatePickerRenderer)?.Control.PerformClick(); break;
 			default:
 				for (var e = elemento; e != null; e = e.Parent)
-					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault() is TapGestureRecognizer toque)
+					// Every tap gesture of the view fires, as on Android (a tap animation behaviour adds its own).
+					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var toques && toques.Count > 0)
 					{
-						toque.SendTapped(v);
+						toques.ForEach(toque => toque.SendTapped(v));
 						break;
 					}
 				break;
@@ -265,8 +268,9 @@ public static class Hospedeiro
 	{
 		var lista = ListaNaTela() ?? throw new ArgumentException("nenhuma lista na tela");
 		var (item, vista) = Itens(lista)[n - 1];
-		if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
-		else if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		// A tap gesture inside the row takes the touch (as on Android); otherwise the list's own row tap.
+		if (Arvore(vista).OfType<View>().FirstOrDefault(v => v.GestureRecognizers.OfType<TapGestureRecognizer>().Any()) is View toque) Tocar(toque);
+		else if (lista is ListView lv) ((IListViewController)lv).NotifyRowTapped(n - 1, vista as Cell);
 		else ((SelectableItemsView)lista).SelectedItem = item;
 		Processar();
 	}
