@@ -75,6 +75,7 @@ namespace ElreTo.Pages.Home
             };
 
             listaOpcoes.Add(opcaoAtualizar);
+            listaOpcoes.Add(opcaoTema);
             listaOpcoes.Add(opcaoSair);
 
             var opcoesPage = new OpcoesPage(listaOpcoes);
