@@ -201,10 +201,10 @@ public static class Hospedeiro
 			case DatePicker d: (Renderer(d) as DatePickerRenderer)?.Control.PerformClick(); break;
 			default:
 				for (var e = elemento; e != null; e = e.Parent)
-					// Every tap gesture of the view fires, as on Android (a tap animation behaviour adds its own).
 					if (e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().ToList() is var toques && toques.Count > 0)
 					{
-						toques.ForEach(toque => toque.SendTapped(v));
+						// Every tap recognizer of the touched view fires (an AnimationBehavior adds its own); a disabled view takes no touch.
+						if (v.IsEnabled) toques.ForEach(t => t.SendTapped(v));
 						break;
 					}
 				break;
