@@ -44,16 +44,24 @@ namespace ElreTo.Tests
             Hospedeiro.Digitar("etrUsuario", "joao");
             Hospedeiro.Digitar("etrSenha", "1234");
             Hospedeiro.Tocar("BtnEntrar");
+            Hospedeiro.Processar(() => Hospedeiro.Pagina is HomePage);
             Assert.IsType<HomePage>(Hospedeiro.Pagina);
             Hospedeiro.Processar(() => !Hospedeiro.Popups.Any() && ((Label)Hospedeiro.Achar("LblSnackBar")).Text != null);
             return aparelho;
         }
 
-        /// <summary>From the login page: settings, its options menu, then option n.</summary>
-        static void OpcaoDosAjustes(int n)
+        /// <summary>From the login page: the settings page and its options menu.</summary>
+        static void OpcoesDosAjustes()
         {
             if (!(Hospedeiro.Pagina is ConfigPage)) Hospedeiro.Tocar("BtnConfiguracoes");
+            Hospedeiro.Processar(() => Hospedeiro.Achar("TbiOpcoes") != null);
             Hospedeiro.Tocar("TbiOpcoes");
+            Hospedeiro.Processar(() => Hospedeiro.Popups.Any());
+        }
+
+        static void OpcaoDosAjustes(int n)
+        {
+            OpcoesDosAjustes();
             Hospedeiro.TocarItem(n);
         }
 
@@ -79,6 +87,7 @@ namespace ElreTo.Tests
                 new LogModel { DataHora = Hoje.AddMinutes(2), Tipo = "INFO", Objeto = "Teste", Texto = "falha ignorada" },
             }));
             OpcaoDosAjustes(1);
+            Hospedeiro.Processar(() => Hospedeiro.Pagina is LogPage);
             Assert.IsType<LogPage>(Hospedeiro.Pagina);
 
             // Today only, newest first: what the app itself wrote while opening the pages, then the seeds.
@@ -155,8 +164,7 @@ namespace ElreTo.Tests
         public void Voltar_FechaOPopupDeCimaENadaFazDuranteOCarregando()
         {
             using var aparelho = Iniciar();
-            Hospedeiro.Tocar("BtnConfiguracoes");
-            Hospedeiro.Tocar("TbiOpcoes");
+            OpcoesDosAjustes();
             Assert.Single(Hospedeiro.Popups);
 
             Hospedeiro.Voltar();
