@@ -46,6 +46,10 @@ public static class Hospedeiro
 		Impressoras.Clear();
 		Impressoras.AddRange((Environment.GetEnvironmentVariable("ELRETO_IMPRESSORAS") ?? "").Split(';', StringSplitOptions.RemoveEmptyEntries));
 		Intents.Clear();
+		// The app that ran before ends as on a device: its popups close, its page disappears, its activity pauses.
+		_ = PopupNavigation.Instance.PopAllAsync(false);
+		((IPageController)Xamarin.Forms.Application.Current?.MainPage)?.SendDisappearing();
+		Atual?.Pausar();
 		Atual = null;
 		Encerrado = false;
 		// A fresh device shows no popup (a previous run may have left some on the stack).
