@@ -51,7 +51,7 @@ namespace Servidor
         }
 
         /// <summary>
-        /// Escuta em 127.0.0.1 (e localhost) na porta informada, ou numa livre com 0. Devolve a URL.
+        /// Escuta em localhost na porta informada, ou numa livre com 0. Devolve a URL.
         /// </summary>
         public string Iniciar(int porta = 0)
         {
@@ -62,10 +62,9 @@ namespace Servidor
                 porta = ((IPEndPoint)tcp.LocalEndpoint).Port;
                 tcp.Stop();
             }
-            Url = $"http://127.0.0.1:{porta}";
+            Url = $"http://localhost:{porta}";
             listener = new HttpListener();
             listener.Prefixes.Add(Url + "/");
-            listener.Prefixes.Add($"http://localhost:{porta}/");
             listener.Start();
             _ = Task.Run(Escutar);
             return Url;
