@@ -23,6 +23,15 @@ namespace Xamarin.Forms.Platform.Android
 			application.SendStart();
 			((IPageController)application.MainPage)?.SendAppearing();
 			Hospedeiro.Renderizar();
+			// A new main page takes the screen: the one shown disappears and the new one appears.
+			var mostrada = application.MainPage;
+			application.PropertyChanged += (s, e) =>
+			{
+				if (e.PropertyName != nameof(Application.MainPage) || application.MainPage == mostrada) return;
+				((IPageController)mostrada)?.SendDisappearing();
+				mostrada = application.MainPage;
+				((IPageController)mostrada)?.SendAppearing();
+			};
 		}
 
 		bool pausada;
