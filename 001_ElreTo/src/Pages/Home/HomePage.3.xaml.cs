@@ -11,7 +11,7 @@ using ElreTo.WS;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using Color = System.Drawing.Color;
+using Color = Xamarin.Forms.Color;
 using Device = Xamarin.Forms.Device;
 
 namespace ElreTo.Pages.Home
