@@ -271,6 +271,13 @@ public static class Hospedeiro
 		Processar();
 	}
 
+	/// <summary>Taps the k-th visible button (from 1) inside the n-th item of the list on screen.</summary>
+	public static void TocarItem(int n, int botao)
+	{
+		var lista = ListaNaTela() ?? throw new ArgumentException("nenhuma lista na tela");
+		Tocar(Arvore(Itens(lista)[n - 1].vista).Where(e => (e is Button || e is ImageButton) && Visivel(e)).ElementAt(botao - 1));
+	}
+
 	/// <summary>The screen as text: the page, its elements and lists, then each popup.</summary>
 	public static string Descrever()
 	{

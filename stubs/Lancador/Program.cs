@@ -25,7 +25,11 @@ while (!Hospedeiro.Encerrado && (linha = Console.ReadLine()) != null)
 	switch (partes[0])
 	{
 		case "tap": Executar(() => Hospedeiro.Tocar(resto)); break;
-		case "item": Executar(() => Hospedeiro.TocarItem(int.Parse(resto))); break;
+		// "item <n> <k>" taps the k-th visible button inside the n-th item.
+		case "item":
+			var n = resto.Split(' ', 2);
+			Executar(() => { if (n.Length > 1) Hospedeiro.TocarItem(int.Parse(n[0]), int.Parse(n[1])); else Hospedeiro.TocarItem(int.Parse(resto)); });
+			break;
 		case "type":
 			var campo = resto.Split(' ', 2);
 			Executar(() => Hospedeiro.Digitar(campo[0], campo.Length > 1 ? campo[1] : ""));
