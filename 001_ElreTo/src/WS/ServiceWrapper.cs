@@ -103,7 +103,7 @@ namespace ElreTo.WS
         private static HttpClient CriarCliente() => new HttpClient(DependencyService.Get<IHttpClientHandler>()?.GetInsecureHandler() ?? new HttpClientHandler());
 
         /// <summary>
-        /// Host digitado sem esquema ("127.0.0.1:5080") recebe http://.
+        /// Host digitado sem esquema ("localhost:5080") recebe http://.
         /// </summary>
         private static string Url(string host, string caminho)
         {

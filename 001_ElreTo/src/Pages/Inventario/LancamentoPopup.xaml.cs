@@ -244,7 +244,6 @@ namespace ElreTo.Pages.Inventario
             Finished = true;
             await PopupNavigation.Instance.PopAsync(true);
 
-            Finished = true;
             TaskCompletionSource.TrySetResult(true);
         }
 
