@@ -52,8 +52,6 @@ public static class Hospedeiro
 		Atual?.Pausar();
 		Atual = null;
 		Encerrado = false;
-		// A fresh device shows no popup (a previous run may have left some on the stack).
-		PopupNavigation.Instance.PopAllAsync(false);
 		renderers = new ConditionalWeakTable<Element, IVisualElementRenderer>();
 		FilaPrincipal.Assumir();
 	}
