@@ -161,10 +161,7 @@ namespace ElreTo.Droid
             if (PopupNavigation.Instance.PopupStack.Any(c => c.GetType() == typeof(LoadingPage))) return;
             // When the popup library reports a popup is showing, the top popup is closed instead
             // of leaving the activity.
-            if (Popup.SendBackPressed(base.OnBackPressed))
-            {
-                PopupNavigation.Instance.PopAsync(true);
-            }
+            Popup.SendBackPressed(base.OnBackPressed);
         }
 
         protected override void OnResume()

@@ -15,13 +15,18 @@ namespace Rg.Plugins.Popup
         }
 
         /// <summary>
-        /// True quando há popup na tela (quem chama decide como fechá-lo); sem popup, chama
-        /// backPressedHandler e devolve false.
+        /// Com popup na tela, pergunta ao do topo (OnBackButtonPressed) e o retira da pilha, a menos
+        /// que ele impeça, e devolve true; sem popup, chama backPressedHandler e devolve false.
         /// </summary>
         public static bool SendBackPressed(Action backPressedHandler = null)
         {
-            if (PopupNavigation.Instance.PopupStack.Any())
+            var topo = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            if (topo != null)
+            {
+                if (!topo.SendBackButtonPressed())
+                    PopupNavigation.Instance.RemovePageAsync(topo);
                 return true;
+            }
             backPressedHandler?.Invoke();
             return false;
         }

@@ -25,5 +25,10 @@ namespace Rg.Plugins.Popup.Pages
         }
 
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
+
+        /// <summary>
+        /// O botão voltar fecha o popup, a menos que a subclasse devolva true.
+        /// </summary>
+        protected override bool OnBackButtonPressed() => false;
     }
 }

@@ -161,6 +161,47 @@ namespace ElreTo.Tests
         }
 
         [Fact]
+        public void Enviar_EtiquetaForaDoCatalogo_AvisaEMantemAFila()
+        {
+            using var aparelho = NaAuditoria(2, null, (11, 2));
+            // The product leaves the server's catalogue and the refresh takes it off the device.
+            aparelho.Servidor.Dados.Mercadorias.RemoveAll(m => m.IdMercadoriaVariacao == 11);
+            Ver<Label>("LblSnackBar").Text = null;
+            Hospedeiro.Tocar("BtnAtualizar");
+            Assert.True(Hospedeiro.Processar(() => Ver<Label>("LblSnackBar").Text == "Dados atualizados com sucesso!"));
+            Hospedeiro.Tocar("FrmAuditoria");
+
+            Hospedeiro.Tocar("BtnEnviar");
+            Assert.True(Hospedeiro.Processar(() => Hospedeiro.Popups.Any(p => p is DisplayAlertPage)));
+            Assert.Contains("Falha ao enviar etiquetas!", Hospedeiro.Descrever());
+            Hospedeiro.Tocar("BtnOk");
+            Assert.Empty(Hospedeiro.Popups);
+            Assert.Equal(new[] { "11:2" }, Lista());
+        }
+
+        [Fact]
+        public void AlterarPreco_RecusaDoServidorAvisa()
+        {
+            using var aparelho = NaAuditoria(2);
+            using (var db = new SQLiteConnection(aparelho.Banco))
+                db.Execute("UPDATE config_sistema SET FlagPermitirEditarPreco = 'T'");
+            // The server no longer has the product: its reply is neither OK nor FALHA.
+            aparelho.Servidor.Dados.Mercadorias.RemoveAll(m => m.IdMercadoriaVariacao == 31);
+            Hospedeiro.Tocar("BtnPesquisarAuditoria");
+            Hospedeiro.Digitar("EtrPesquisa", "caf");
+            Hospedeiro.TocarItem(1);
+            Hospedeiro.Tocar("BtnConfirmarPesquisa");
+            Hospedeiro.Tocar("BtnEditarPreco");
+            foreach (var tecla in new[] { "2", "0" }) Hospedeiro.Tocar(tecla);
+            Hospedeiro.Tocar("Confirmar");
+            Hospedeiro.Tocar("Alterar");
+
+            Assert.True(Hospedeiro.Processar(() => Hospedeiro.Achar("Falha ao alterar preço!") != null), Hospedeiro.Descrever());
+            Hospedeiro.Tocar("Ok");
+            Assert.IsType<AuditoriaLancamentoPopup>(Hospedeiro.Popups.Single());
+        }
+
+        [Fact]
         public void Imprimir_DescricaoEmDuasLinhasPrecoACodigo128EAvancos()
         {
             using var aparelho = NaAuditoria(1, Imprimindo, (41, 1));
@@ -169,7 +210,7 @@ namespace ElreTo.Tests
             Hospedeiro.Processar(() => !Hospedeiro.Popups.Any());
 
             var grande = "\u001d!\u0010\u001b!0\u001bE\u0001\u001dB\u0001\u001d|\u0006";
-            var fim = "\n\u001bV\u0000\u001bE\u0000\u001d!\u0000";
+            var fim = "\n\u001bV\u0000\u001bE\u0000\u001d!\u0000\u001dB\u0000";
             Assert.Equal("\u001b@" + "\n\n"
                 + grande + "----------------" + fim
                 + grande + "Azeite extra vir" + fim
@@ -189,7 +230,7 @@ namespace ElreTo.Tests
             Hospedeiro.Processar(() => !Hospedeiro.Popups.Any());
 
             var impresso = Impresso(aparelho);
-            Assert.Contains("Bacalhau do Porto salgado seco  \n\u001bV\u0000\u001bE\u0000\u001d!\u0000\n\u001d!", impresso);
+            Assert.Contains("Bacalhau do Porto salgado seco  \n\u001bV\u0000\u001bE\u0000\u001d!\u0000\u001dB\u0000\n\u001d!", impresso);
             Assert.Contains("R$                         89,00\n", impresso);
             Assert.DoesNotContain("\u001dk", impresso);
         }
@@ -234,6 +275,19 @@ namespace ElreTo.Tests
                 Assert.Equal(("T", "Etiq", 32, 4, 1, 0), (c.FlagImprimir, c.Nome, c.LinhasNormal, c.LinhasExpandido, c.LinhasAvancoCabecalho, c.LinhasAvancoRodape));
             }
 
+            // Letters in a size: a warning, for the save (which keeps the stored 32) and for the test print.
+            Hospedeiro.Digitar("EtrTamanhoLinhaNormal", "abc");
+            Hospedeiro.Tocar("Salvar");
+            Assert.Contains("Informe apenas números", Hospedeiro.Descrever());
+            Hospedeiro.Tocar("BtnOk");
+            using (var db = new SQLiteConnection(aparelho.Banco))
+                Assert.Equal(32, db.Table<ConfigImpressoraModel>().Single().LinhasNormal);
+            Hospedeiro.Tocar("BtnImpressora");
+            Assert.True(Hospedeiro.Processar(() => Hospedeiro.Popups.Any(p => p is DisplayAlertPage)));
+            Hospedeiro.Tocar("BtnOk");
+            File.Delete(Path.Combine(aparelho.Pasta, "impressoras", "Etiq.bin"));
+            Hospedeiro.Digitar("EtrTamanhoLinhaNormal", "32");
+
             // The test print uses the values on screen.
             Hospedeiro.Tocar("BtnImpressora");
             var impresso = Impresso(aparelho);
@@ -242,6 +296,9 @@ namespace ElreTo.Tests
             Assert.Contains(new string('N', 32) + "\n", impresso);
             Assert.Contains("{B7890000000001", impresso);
             Assert.EndsWith("Tamanho avanco rodape:\n\n", impresso);
+
+            // A printer that is not paired gives no connection.
+            Assert.False(new ElreTo.Utils.ImpressoraEscPos("Outra").Conectar());
         }
     }
 }

@@ -135,6 +135,11 @@ namespace ElreTo.Tests
         public void Tipo1_TesteSemServidorMostraFalha()
         {
             using var aparelho = AbrirConfig();
+            // A host that answers, but not with the web service's JSON (404 here).
+            PreencherCymeria(Host(aparelho) + "/nada");
+            Hospedeiro.Tocar("Testar");
+            Assert.Contains("Não foi possível conectar!", Alerta());
+
             PreencherCymeria(Host(aparelho));
             aparelho.Servidor.Parar();
             Hospedeiro.Tocar("Testar");

@@ -215,7 +215,8 @@ namespace ElreTo.Tests
             for (var i = 0; i < 30; i++) nove.SendClicked();
             H.Tocar("Confirmar");
             Assert.False(Popup<TecladoPopup>().Finished);
-            H.Voltar();
+            H.Voltar();   // closes the keypad only
+            Assert.IsType<InventarioLancamentoPopup>(H.Popups.Single());
             Assert.Equal("2,7", Texto("etrQuantidade"));
 
             H.Tocar("Confirmar");
@@ -279,6 +280,19 @@ namespace ElreTo.Tests
             Assert.Equal(30.5m, a.Servidor.Dados.Mercadorias.First(m => m.CodigoBarras == ARROZ).ValPreco);
             using var db = new SQLiteConnection(a.Banco);
             Assert.Equal(30.5m, db.Table<MercadoriaModel>().ToList().First(m => m.CodigoBarras == ARROZ).ValPreco);
+
+            // Type 2 with an API code the server refuses (neither OK nor FALHA): the failure is shown.
+            db.Execute("UPDATE config_sistema SET TipoIntegracao = 2");
+            db.CreateTable<EmpresaModel>();
+            db.Insert(new EmpresaModel { IdEmpresa = 1, CodigoApi = "OUTRO" });
+            H.Tocar("BtnEditarPreco");
+            H.Tocar("3");
+            H.Tocar("Confirmar");
+            H.Tocar("Alterar");
+            Assert.True(H.Processar(() => H.Achar("Falha ao alterar preço!") != null), H.Descrever());
+            H.Tocar("Ok");
+            Assert.IsType<InventarioLancamentoPopup>(H.Popups.Single());
+            Assert.Equal("R$30,50", Texto("lblPreco"));
         }
 
         [Fact]

@@ -78,6 +78,15 @@ namespace ElreTo.Tests
         {
             using var aparelho = NaHome();
             var ultima = Config(aparelho).DataAtualizacaoCadastros;
+
+            // The same inventory twice: the local insert fails after the table was cleared.
+            aparelho.Servidor.Dados.Inventarios.Add(aparelho.Servidor.Dados.Inventarios.First(i => i.IdEmpresa == 1));
+            Hospedeiro.Tocar("BtnAtualizar");
+            Hospedeiro.Processar(() => Hospedeiro.Popups.Any(p => p is DisplayAlertPage));
+            Assert.Contains("Falha ao atualizar dados!", Hospedeiro.Descrever());
+            Hospedeiro.Tocar("BtnOk");
+            Assert.Equal(ultima, Config(aparelho).DataAtualizacaoCadastros);
+
             aparelho.Servidor.Parar();
             Ver<Label>("LblSnackBar").Text = null;
 

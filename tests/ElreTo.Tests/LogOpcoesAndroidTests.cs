@@ -165,11 +165,19 @@ namespace ElreTo.Tests
         {
             using var aparelho = Iniciar();
             OpcoesDosAjustes();
-            Assert.Single(Hospedeiro.Popups);
+            var opcoes = (OpcoesPage)Hospedeiro.Popups.Single();
 
             Hospedeiro.Voltar();
             Assert.Empty(Hospedeiro.Popups);
             Assert.IsType<ConfigPage>(Hospedeiro.Pagina);
+            Assert.True(opcoes.PopupClosedTask.IsCompleted);
+
+            // The support password popup: back closes it and ends its wait, unconfirmed.
+            OpcaoDosAjustes(3);
+            var senha = (EntryPage)Hospedeiro.Popups.Single();
+            Hospedeiro.Voltar();
+            Assert.Empty(Hospedeiro.Popups);
+            Assert.True(senha.PopupClosedTask.IsCompleted);
 
             var carregando = new LoadingPage("Carregando...");
             PopupNavigation.Instance.PushAsync(carregando);
@@ -238,6 +246,16 @@ namespace ElreTo.Tests
             Assert.Equal(aparelho.Banco, Share.Compartilhados.Last());
             Assert.True(File.Exists(Path.Combine(pasta, "ElreTo.db")));
 
+            // Import from a file that is not there: the failure is shown and the app's database stays.
+            FilePicker.Arquivo = Path.Combine(aparelho.Pasta, "nao-existe.db");
+            OpcaoDosAjustes(4);
+            Hospedeiro.Digitar("entry", SenhaSuporte);
+            Hospedeiro.Tocar("Confirmar");
+            Assert.True(Hospedeiro.Processar(() => Hospedeiro.Popups.Any(p => p is DisplayAlertPage)));
+            Assert.Contains("Falha ao importar Banco de Dados!", Hospedeiro.Descrever());
+            Hospedeiro.Tocar("BtnOk");
+            Assert.Equal("", Config(aparelho).Host);
+
             // Import: the picked database replaces the app's and the page reloads the settings from it.
             var outro = Path.Combine(aparelho.Pasta, "outro.db");
             using (var db = new SQLiteConnection(outro))
@@ -272,13 +290,13 @@ namespace ElreTo.Tests
         }
 
         [Fact]
-        public void HttpClientHandler_AceitaCertificadoComErro()
+        public void HttpClientHandler_RecusaCertificadoComErro()
         {
             using var aparelho = Iniciar();
             var handler = DependencyService.Get<ElreTo.Utils.Interfaces.IHttpClientHandler>().GetInsecureHandler();
 
             Assert.IsAssignableFrom<Xamarin.Android.Net.AndroidClientHandler>(handler);
-            Assert.True(handler.ServerCertificateCustomValidationCallback(new HttpRequestMessage(HttpMethod.Get, "https://servidor.local/v5"), null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
+            Assert.False(handler.ServerCertificateCustomValidationCallback(new HttpRequestMessage(HttpMethod.Get, "https://servidor.local/v5"), null, null, SslPolicyErrors.RemoteCertificateNameMismatch));
         }
     }
 }

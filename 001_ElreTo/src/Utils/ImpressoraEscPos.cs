@@ -68,6 +68,9 @@ namespace ElreTo.Utils
                 // This ends with the 1B 45 and 1D 21 prefixes used by the setup writes above, but
                 // with a value of 0 instead.
                 DependencyService.Get<IPrinterEscPos>().Imprimir(new byte[] { 0X1B, 0x56, 0x00, 0X1B, 0x45, 0x00, 0x1D, 0x21, 0 });
+                // Turns off the reverse mode (1D 42 01) set above, so it does not reach the text
+                // printed next.
+                DependencyService.Get<IPrinterEscPos>().Imprimir(new byte[] { 0x1D, 0x42, 0x00 });
                 return true;
             }
             catch
@@ -172,9 +175,11 @@ namespace ElreTo.Utils
             byte[] sizeCmd = { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x43, (byte)tamanho }; // <Function 163>
             // The byte 0x30 here equals QRCodeCorrection.Percent7.
             byte[] errorCmd = { 0x1d, 0x28, 0x6b, 0x03, 0x00, 0x31, 0x45, 0x30 }; // <Function 169>
+            // The data is counted in the UTF-8 bytes sent below, so for accented data the length
+            // grows by one for each two-byte character.
             // The length counts the data plus 3. Worked example: 255 + 3 = 258, so modulo = 258 %
             // 256 = 2 and fator = 258 / 256 = 1. The low byte goes first.
-            var lenBarcode = barCode.Length + 3;
+            var lenBarcode = Encoding.UTF8.GetByteCount(barCode) + 3;
             var modulo = lenBarcode % 256;
             var fator = lenBarcode / 256;
             byte[] lengthBarCode = { 0x1d, 0x28, 0x6b, (byte)modulo, (byte)fator, 0x31, 0x50, 0x30 }; // <Function 180>

@@ -138,7 +138,7 @@ namespace ElreTo.Utils
         {
             try
             {
-                var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Where(c => c.GetType() == typeof(LoadingPage));
+                var popups = Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopupStack.Where(c => c.GetType() == typeof(LoadingPage)).ToList();
                 foreach (var loading in popups)
                 {
                     await Device.InvokeOnMainThreadAsync(async () => {

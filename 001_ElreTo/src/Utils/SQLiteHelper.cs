@@ -193,7 +193,8 @@ namespace ElreTo.Utils
                     lista.Add(objEmpresa);
                 }
 
-                InsertAll(lista);
+                if (InsertAll(lista) < 0)
+                    return Definicao.FALHA;
             }
             catch (System.Exception ex)
             {
@@ -249,7 +250,8 @@ namespace ElreTo.Utils
 
                     lista.Add(inventario);
                 }
-                InsertAll(lista);
+                if (InsertAll(lista) < 0)
+                    return Definicao.FALHA;
             }
             catch (System.Exception ex)
             {
@@ -274,7 +276,7 @@ namespace ElreTo.Utils
 				{
 					return Definicao.NAO_ENCONTRADO;
 				}
-				if (url.Contains("FALHA") || url.Length == 0)
+				if (url.Equals("FALHA") || url.Length == 0)
 				{
 					return Definicao.FALHA;
 				}
@@ -304,7 +306,8 @@ namespace ElreTo.Utils
 
 						lista.Add(mercadoria);
 					}
-					InsertAll(lista);
+					if (InsertAll(lista) < 0)
+						return Definicao.FALHA;
 				}
 				catch (System.Exception ex)
 				{
@@ -408,7 +411,8 @@ namespace ElreTo.Utils
                     lista.Add(inventario);
                 }
 
-                InsertAll(lista);
+                if (InsertAll(lista) < 0)
+                    return Definicao.FALHA;
             }
             catch (System.Exception ex)
             {
@@ -455,7 +459,8 @@ namespace ElreTo.Utils
                         lista.Add(mercadoria);
                     }
 
-                    InsertAll(lista);
+                    if (InsertAll(lista) < 0)
+                        return Definicao.FALHA;
                 }
                 catch (System.Exception ex)
                 {

@@ -236,6 +236,11 @@ namespace ElreTo.Pages.Auditoria
                                         await MensagemHelper.ExibirMensagem(this, "A alteração de preço foi aplicada com sucesso à retaguarda.", "Preço alterado com sucesso!", "Ok", "", AlertLevel.Ok);
 
                                     }
+                                    else
+                                    {
+                                        await MensagemHelper.OcultarLoading();
+                                        await MensagemHelper.ExibirMensagem(this, "Não foi possível alterar o preço da mercadoria, tente novamente mais tarde.", "Falha ao alterar preço!", "Ok", "", AlertLevel.Error);
+                                    }
                                 }
 
                             }

@@ -13,6 +13,7 @@ namespace ElreTo.Pages.Comum
     {
         /// <summary>
         /// Completes with true on both confirm and cancel; read Confirmado for the outcome.
+        /// The back button completes it too, with Confirmado false.
         /// </summary>
         public Task PopupClosedTask => TaskCompletionSource.Task;
         private TaskCompletionSource<bool> TaskCompletionSource { get; set; } = new TaskCompletionSource<bool>();
@@ -69,6 +70,13 @@ namespace ElreTo.Pages.Comum
             Confirmado = false;
             TaskCompletionSource.TrySetResult(true);
             await Navigation.RemovePopupPageAsync(this);
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // Closed by the back button: Confirmado stays false.
+            TaskCompletionSource.TrySetResult(true);
         }
 
         protected override void OnAppearing()

@@ -38,6 +38,13 @@ namespace ElreTo.Pages.Comum
             listview.ItemsSource = items;
         }
 
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            // The back button closes the sheet without any of the paths below.
+            TaskCompletionSource.TrySetResult(true);
+        }
+
         protected override bool OnBackgroundClicked()
         {
             TaskCompletionSource.TrySetResult(true);

@@ -34,32 +34,43 @@ namespace ElreTo.Pages.Config
     /// </summary>
     private void BtnTestar_Clicked(object sender, System.EventArgs e) {
 
-      // Empty or non-numeric text throws FormatException.
-      int avancoq = Convert.ToInt32(EtrTamanhoAvancoCabecalho.Text);
-      int avancof = Convert.ToInt32(EtrTamanhoAvancoRodape.Text);
+      IImpressora impressora = null;
+      try
+      {
+        // Empty or non-numeric text throws FormatException.
+        int avancoq = Convert.ToInt32(EtrTamanhoAvancoCabecalho.Text);
+        int avancof = Convert.ToInt32(EtrTamanhoAvancoRodape.Text);
 
-      IImpressora impressora = new ImpressoraEscPos(EtrNomeImpressora.Text);
-      impressora.Conectar();
-      impressora.ImprimirTextoNormal("Tamanho avanco cabecalho:");
-      // Zero or a negative value prints no header feed.
-      for(; avancoq > 0; avancoq--) {
+        impressora = new ImpressoraEscPos(EtrNomeImpressora.Text);
+        impressora.Conectar();
+        impressora.ImprimirTextoNormal("Tamanho avanco cabecalho:");
+        // Zero or a negative value prints no header feed.
+        for(; avancoq > 0; avancoq--) {
+          impressora.AvancarLinha();
+        }
+        impressora.ImprimirTextoGrande("Texto expandido:");
+        impressora.ImprimirTextoGrande(new string('E', Convert.ToInt32(EtrTamanhoLinhaExpandido.Text)));
+        impressora.ImprimirTextoNormal("Texto normal:");
+        impressora.ImprimirTextoNormal(new string('N', Convert.ToInt32(EtrTamanhoLinhaNormal.Text)));
+        impressora.ImprimirTextoNormal("Cod Barras:");
+        impressora.ImprimirCode128("7890000000001");
+        impressora.ImprimirTextoNormal("7890000000001");
+        impressora.ImprimirTextoNormal("Tamanho avanco rodape:");
+        // The footer gets one extra feed before the configured count, so a value of 3 feeds four
+        // lines.
         impressora.AvancarLinha();
+        for(; avancof > 0; avancof--) {
+          impressora.AvancarLinha();
+        }
+        impressora.Desconectar();
       }
-      impressora.ImprimirTextoGrande("Texto expandido:");
-      impressora.ImprimirTextoGrande(new string('E', Convert.ToInt32(EtrTamanhoLinhaExpandido.Text)));
-      impressora.ImprimirTextoNormal("Texto normal:");
-      impressora.ImprimirTextoNormal(new string('N', Convert.ToInt32(EtrTamanhoLinhaNormal.Text)));
-      impressora.ImprimirTextoNormal("Cod Barras:");
-      impressora.ImprimirCode128("7890000000001");
-      impressora.ImprimirTextoNormal("7890000000001");
-      impressora.ImprimirTextoNormal("Tamanho avanco rodape:");
-      // The footer gets one extra feed before the configured count, so a value of 3 feeds four
-      // lines.
-      impressora.AvancarLinha();
-      for(; avancof > 0; avancof--) {
-        impressora.AvancarLinha();
+      catch (Exception ex)
+      {
+        // Empty or non-numeric text, or a negative size: the connection, if open, is closed.
+        Logger.Erro(ex, this, ex.Message);
+        impressora?.Desconectar();
+        MensagemHelper.ExibirMensagem(this, "Informe apenas números nos tamanhos de linha e avanços e tente novamente.", MensagemHelper.TITULO_FALHA_CONFIGURACAO, "Ok", "", AlertLevel.Warning);
       }
-      impressora.Desconectar();
     }
 
     private async void BtnSalvar_Clicked(object sender, EventArgs e) {
@@ -70,10 +81,19 @@ namespace ElreTo.Pages.Config
       m.Nome = EtrNomeImpressora.Text;
       // The setting is stored as "T" or "F", and on load only "T" shows as "Sim".
       m.FlagImprimir = PckImprimir.Text == "Sim" ? "T" : "F";
-      m.LinhasNormal = Convert.ToInt32(EtrTamanhoLinhaNormal.Text);
-      m.LinhasExpandido = Convert.ToInt32(EtrTamanhoLinhaExpandido.Text);
-      m.LinhasAvancoCabecalho = Convert.ToInt32(EtrTamanhoAvancoCabecalho.Text);
-      m.LinhasAvancoRodape = Convert.ToInt32(EtrTamanhoAvancoRodape.Text);
+      try
+      {
+        m.LinhasNormal = Convert.ToInt32(EtrTamanhoLinhaNormal.Text);
+        m.LinhasExpandido = Convert.ToInt32(EtrTamanhoLinhaExpandido.Text);
+        m.LinhasAvancoCabecalho = Convert.ToInt32(EtrTamanhoAvancoCabecalho.Text);
+        m.LinhasAvancoRodape = Convert.ToInt32(EtrTamanhoAvancoRodape.Text);
+      }
+      catch (Exception)
+      {
+        // Empty or non-numeric text: nothing is saved.
+        await MensagemHelper.ExibirMensagem(this, "Informe apenas números nos tamanhos de linha e avanços e tente novamente.", MensagemHelper.TITULO_FALHA_CONFIGURACAO, "Ok", "", AlertLevel.Warning);
+        return;
+      }
 
       // The model is read before the stored row is deleted, so the form values are applied to it
       // and written back as the only row.

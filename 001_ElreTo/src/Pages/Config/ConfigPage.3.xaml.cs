@@ -18,9 +18,9 @@ namespace ElreTo.Pages.Config
         /// </summary>
         private async void BtnMeuErp_Click(object sender, EventArgs e)
         {
-            string codigoAPI = this.etrCodigoAPI.Text.Trim();
+            string codigoAPI = this.etrCodigoAPI.Text?.Trim();
 
-            string cnpjCpf = this.etrCnpjCpf.Text.Trim();
+            string cnpjCpf = this.etrCnpjCpf.Text?.Trim();
 
             string email = Account.GetEmail() ?? string.Empty;
 
@@ -33,7 +33,7 @@ namespace ElreTo.Pages.Config
             // A typed API code takes precedence, and the tax ID field is then ignored.
             if (!string.IsNullOrEmpty(codigoAPI))
             {
-                empresaJson = await new ServiceWrapper(ConfigSistema, "").GetMeuERp($"/empresa/v1/codigoapi?CodigoAPI={codigoAPI}");
+                empresaJson = await new ServiceWrapper(ConfigSistema, "").GetMeuERp($"/empresa/v1/codigoapi?CodigoAPI={Uri.EscapeDataString(codigoAPI)}");
                 // An empty reply means the download failed, and the string UNAUTHORIZED means the
                 // credentials were refused. Both paths hide the loading indicator before the
                 // message and stop.
@@ -58,7 +58,7 @@ namespace ElreTo.Pages.Config
             }
             else
             {
-                empresaJson = await new ServiceWrapper(ConfigSistema, "").GetMeuERp($"/empresa/v1/cnpjcpf?CnpjCpf={cnpjCpf}&Email={email}");
+                empresaJson = await new ServiceWrapper(ConfigSistema, "").GetMeuERp($"/empresa/v1/cnpjcpf?CnpjCpf={Uri.EscapeDataString(cnpjCpf ?? string.Empty)}&Email={Uri.EscapeDataString(email)}");
                 if (string.IsNullOrEmpty(empresaJson))
                 {
                     await MensagemHelper.OcultarLoading();

@@ -12,6 +12,7 @@ using Newtonsoft.Json.Linq;
 using ElreTo.WS;
 using ElreTo.Pages.Comum;
 using System.Collections.Generic;
+using System.Linq;
 using ZXing.Mobile;
 using ZXing;
 using static ElreTo.Utils.Definicao;
@@ -42,7 +43,7 @@ namespace ElreTo.Pages.Config
         private void Iniciar()
         {
             etrIP.Text = ConfigSistema.Host;
-            etrIPDB.Text = String.IsNullOrEmpty(ConfigSistema.Host) ? ConfigSistema.Host : ConfigSistema.HostDB;
+            etrIPDB.Text = String.IsNullOrEmpty(ConfigSistema.HostDB) ? ConfigSistema.Host : ConfigSistema.HostDB;
             etrNomeDB.Text = ConfigSistema.NomeDB;
             etrUsuarioDB.Text = ConfigSistema.Usuario;
             etrSenhaDB.Text = ConfigSistema.Senha;
@@ -91,7 +92,16 @@ namespace ElreTo.Pages.Config
             Logger.Info(this, $"testar: retorno: {retorno}");
             await MensagemHelper.OcultarLoading();
 
-            if (retorno.Length == 0 || !"SUCESSO".Equals(JObject.Parse(retorno)["Status"].Value<string>()))
+            // A reply that is not JSON (NAO_ENCONTRADO, FALHA, a page from another server) or has
+            // no Status is a failed test too.
+            string status = null;
+            try
+            {
+                status = JObject.Parse(retorno)["Status"]?.Value<string>();
+            }
+            catch (Exception) { }
+
+            if (retorno.Length == 0 || !"SUCESSO".Equals(status))
             {
                 await MensagemHelper.ExibirMensagem(this, MensagemHelper.FALHA_POSSIVEIS_CAUSAS, MensagemHelper.TITULO_FALHA_CONECTAR, "Ok", "", AlertLevel.Error);
                 return;
@@ -138,7 +148,7 @@ namespace ElreTo.Pages.Config
                 if (scannerPage.Confirmado && !String.IsNullOrEmpty(scannerPage.Result))
                 {
                     string[] config = scannerPage.Result.Split(';');
-                    if (config.Length >= 5)
+                    if (config.Length >= 5 && config.Take(5).All(c => c.Contains("=")))
                     {
                         MainThread.BeginInvokeOnMainThread(() =>
                         {

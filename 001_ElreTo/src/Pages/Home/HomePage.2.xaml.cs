@@ -527,6 +527,7 @@ namespace ElreTo.Pages.Home
             // loading overlay.
             await Task.Run(async () =>
             {
+                Utils.Interfaces.IImpressora? impressora = null;
                 try
                 {
                     MercadoriaAuditoria? mercadoriaAuditoria = ((ImageButton)sender).CommandParameter as MercadoriaAuditoria;
@@ -542,7 +543,7 @@ namespace ElreTo.Pages.Home
                     }
 
                     ConfigImpressoraModel config = ConfigImpressoraModel.Get();
-                    Utils.Interfaces.IImpressora impressora = new ImpressoraEscPos(config.Nome!);
+                    impressora = new ImpressoraEscPos(config.Nome!);
                     impressora.Conectar();
                     
                     // Header feed count comes from the config. Zero or a negative value prints no
@@ -615,6 +616,7 @@ namespace ElreTo.Pages.Home
                 catch (Exception ex)
                 {
                     Logger.Erro(ex, this, ex.Message);
+                    impressora?.Desconectar();
                     await MensagemHelper.OcultarLoading();
                 }
             });

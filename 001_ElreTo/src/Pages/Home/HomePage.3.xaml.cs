@@ -22,98 +22,109 @@ namespace ElreTo.Pages.Home
         {
             await MensagemHelper.ExibirLoading("Enviando etiquetas...");
 
-            await Task.Run(async () => {
-                var lstMercadoriaAuditoria = MercadoriaAuditoria.Get();
+            try
+            {
+                await Task.Run(async () => {
+                    var lstMercadoriaAuditoria = MercadoriaAuditoria.Get();
 
-                if (ConfigSistema.TipoIntegracao == 2)
-                {
-                    EmpresaModel empresa = EmpresaModel.Get();
-
-                    // Only items with at least one label are sent in this format, while the other
-                    // format sends the whole queue. The query is lazy and runs when
-                    // JArray.FromObject enumerates it. First throws if MercadoriaLista has no
-                    // entry for the company, item and variation.
-                    var objectToSend = lstMercadoriaAuditoria.Where(c => c.QtdEtiquetas > 0).Select(mercadoria => {
-                        var mercadoriaLista = MercadoriaLista.First(c =>
-                            c.IdEmpresa == empresa.IdEmpresa &&
-                            c.IdMercadoria == mercadoria.IdMercadoria &&
-                            c.IdMercadoriaVariacao == mercadoria.IdMercadoriaVariacao
-                        );
-
-                        // The anonymous property names become the JSON keys, so renaming item1,
-                        // item2 or item3 changes the payload. The price comes from
-                        // MercadoriaLista, not from the audit row.
-                        return new { item1 = mercadoria.IdMercadoriaVariacao, item2 = mercadoria.QtdEtiquetas, item3 = mercadoriaLista.ValPreco };
-                    });
-
-                    var response = await new ServiceWrapper(ConfigSistema, empresa.CodigoApi).PostMeuErp($"/etiqueta/importar/salvar/v1?IdUsuario={ConfigSistema.IdUsuario}", Newtonsoft.Json.Linq.JArray.FromObject(objectToSend).ToString());
-
-                    // Success is an exact, case-sensitive match on "OK". Any other reply counts as
-                    // failure.
-                    if ("OK".Equals(response))
+                    if (ConfigSistema.TipoIntegracao == 2)
                     {
-                        // The local queue is cleared only after a confirmed success. On failure
-                        // the labels stay queued and can be sent again.
-                        MercadoriaAuditoria.Excluir();
-                       
-                        // This block runs inside Task.Run, so the list reload is marshalled to the
-                        // main thread.
-                        await Device.InvokeOnMainThreadAsync(() => {
-                        
-                            CarregarAuditoria();
+                        EmpresaModel empresa = EmpresaModel.Get();
+
+                        // Only items with at least one label are sent in this format, while the other
+                        // format sends the whole queue. The query is lazy and runs when
+                        // JArray.FromObject enumerates it. First throws if MercadoriaLista has no
+                        // entry for the company, item and variation.
+                        var objectToSend = lstMercadoriaAuditoria.Where(c => c.QtdEtiquetas > 0).Select(mercadoria => {
+                            var mercadoriaLista = MercadoriaLista.First(c =>
+                                c.IdEmpresa == empresa.IdEmpresa &&
+                                c.IdMercadoria == mercadoria.IdMercadoria &&
+                                c.IdMercadoriaVariacao == mercadoria.IdMercadoriaVariacao
+                            );
+
+                            // The anonymous property names become the JSON keys, so renaming item1,
+                            // item2 or item3 changes the payload. The price comes from
+                            // MercadoriaLista, not from the audit row.
+                            return new { item1 = mercadoria.IdMercadoriaVariacao, item2 = mercadoria.QtdEtiquetas, item3 = mercadoriaLista.ValPreco };
                         });
 
-                        await MensagemHelper.OcultarLoading();
+                        var response = await new ServiceWrapper(ConfigSistema, empresa.CodigoApi).PostMeuErp($"/etiqueta/importar/salvar/v1?IdUsuario={ConfigSistema.IdUsuario}", Newtonsoft.Json.Linq.JArray.FromObject(objectToSend).ToString());
 
-                        ExibirToast(MensagemHelper.SUCESSO_ENVIAR_ETIQUETA);
+                        // Success is an exact, case-sensitive match on "OK". Any other reply counts as
+                        // failure.
+                        if ("OK".Equals(response))
+                        {
+                            // The local queue is cleared only after a confirmed success. On failure
+                            // the labels stay queued and can be sent again.
+                            MercadoriaAuditoria.Excluir();
+                       
+                            // This block runs inside Task.Run, so the list reload is marshalled to the
+                            // main thread.
+                            await Device.InvokeOnMainThreadAsync(() => {
+                        
+                                CarregarAuditoria();
+                            });
+
+                            await MensagemHelper.OcultarLoading();
+
+                            ExibirToast(MensagemHelper.SUCESSO_ENVIAR_ETIQUETA);
+                        }
+                        else
+                        {
+                            await MensagemHelper.OcultarLoading();
+
+                            await MensagemHelper.ExibirMensagem(
+                                this,
+                                MensagemHelper.FALHA_ENVIAR_ETIQUETA,
+                                MensagemHelper.TITULO_FALHA_ENVIAR_ETIQUETA,
+                                "Ok",
+                                "",
+                                AlertLevel.Error
+                            );
+                        }
                     }
                     else
-                    {
-                        await MensagemHelper.OcultarLoading();
-
-                        await MensagemHelper.ExibirMensagem(
-                            this,
-                            MensagemHelper.FALHA_ENVIAR_ETIQUETA,
-                            MensagemHelper.TITULO_FALHA_ENVIAR_ETIQUETA,
-                            "Ok",
-                            "",
-                            AlertLevel.Error
-                        );
-                    }
-                }
-                else
-                {       
-                    var response = await new ServiceWrapper(ConfigSistema, "").PostUsingEtiqueta(ConfigSistema.Host, $"/v5/etiqueta?IdUsuario={ConfigSistema.IdUsuario}", lstMercadoriaAuditoria.ToList());
+                    {       
+                        var response = await new ServiceWrapper(ConfigSistema, "").PostUsingEtiqueta(ConfigSistema.Host, $"/v5/etiqueta?IdUsuario={ConfigSistema.IdUsuario}", lstMercadoriaAuditoria.ToList());
   
-                    // This format reports success with "SUCESSO" rather than "OK".
-                    if ("SUCESSO".Equals(response))
-                    {
-                        MercadoriaAuditoria.Excluir();
+                        // This format reports success with "SUCESSO" rather than "OK".
+                        if ("SUCESSO".Equals(response))
+                        {
+                            MercadoriaAuditoria.Excluir();
                        
-                        await Device.InvokeOnMainThreadAsync(() => {
+                            await Device.InvokeOnMainThreadAsync(() => {
                         
-                            CarregarAuditoria();
-                        });
+                                CarregarAuditoria();
+                            });
 
-                        await MensagemHelper.OcultarLoading();
+                            await MensagemHelper.OcultarLoading();
 
-                        ExibirToast(MensagemHelper.SUCESSO_ENVIAR_ETIQUETA);
+                            ExibirToast(MensagemHelper.SUCESSO_ENVIAR_ETIQUETA);
+                        }
+                        else
+                        {
+                            await MensagemHelper.OcultarLoading();
+
+                            await MensagemHelper.ExibirMensagem(
+                                this,
+                                MensagemHelper.FALHA_ENVIAR_ETIQUETA,
+                                MensagemHelper.TITULO_FALHA_ENVIAR_ETIQUETA,
+                                "Ok",
+                                "",
+                                AlertLevel.Error
+                            );
+                        }
                     }
-                    else
-                    {
-                        await MensagemHelper.OcultarLoading();
-
-                        await MensagemHelper.ExibirMensagem(
-                            this,
-                            MensagemHelper.FALHA_ENVIAR_ETIQUETA,
-                            MensagemHelper.TITULO_FALHA_ENVIAR_ETIQUETA,
-                            "Ok",
-                            "",
-                            AlertLevel.Error
-                        );
-                    }
-                }
-            });
+                });
+            }
+            catch (Exception ex)
+            {
+                // A failure inside the send (a label whose product is no longer in the catalogue,
+                // for example) is logged and shown, and the loading notice is hidden.
+                Logger.Erro(ex, this, ex.Message);
+                await MensagemHelper.OcultarLoading();
+                await MensagemHelper.ExibirMensagem(this, MensagemHelper.FALHA_ENVIAR_ETIQUETA, MensagemHelper.TITULO_FALHA_ENVIAR_ETIQUETA, "Ok", "", AlertLevel.Error);
+            }
         }
 
         void BtnVoltarPesquisa_Clicked(object sender, EventArgs e)

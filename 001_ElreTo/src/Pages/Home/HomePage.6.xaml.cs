@@ -520,13 +520,15 @@ namespace ElreTo.Pages.Home
 
                 ColectionTitleTextMsgModal.Clear();
             };
+            // The search and audit fields check and search their own text, as the camera
+            // callback does; PesquisarPorCodigoBarras reads the inventory field.
             TxtCodigoBarrasPesquisa.Completed += async (send, eve) =>
             {
-                await PesquisarPorCodigoBarras();
+                await AvaliarEntradaDoCodigoDeBarras(TxtCodigoBarrasPesquisa.Text, TxtCodigoBarrasPesquisa);
             };
             TxtCodigoBarrasAuditoria.Completed += async (send, eve) =>
             {
-                await PesquisarPorCodigoBarras();
+                await AvaliarEntradaDoCodigoDeBarras(TxtCodigoBarrasAuditoria.Text, TxtCodigoBarrasAuditoria);
             };
             TxtCodigoBarrasInventario.Completed += async (send, eve) =>
             {

@@ -12,7 +12,7 @@ namespace ElreTo.Pages.Home
         {
             var tapInventario = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
             tapInventario.Tapped += Inventario_Tapped;
-            tapInventario.SetBinding(TapGestureRecognizer.CommandProperty, ".");
+            tapInventario.SetBinding(TapGestureRecognizer.CommandParameterProperty, ".");
 
             var lblDescricao = new Label
             {

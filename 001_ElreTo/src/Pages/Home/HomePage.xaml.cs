@@ -443,7 +443,12 @@ namespace ElreTo.Pages.Home
 
                 // Puts the page back on the inventory list and leaves any open count, since the
                 // refreshed catalogue may not match the lists on screen.
-                Inventario_Clicked(this, EventArgs.Empty);
+                // This runs on the Task.Run thread, so the tab change, which reloads the list, goes
+                // to the main thread.
+                await Device.InvokeOnMainThreadAsync(() =>
+                {
+                    Inventario_Clicked(this, EventArgs.Empty);
+                });
                 BtnVoltarInventario_Clicked(this, EventArgs.Empty);
                 ConfigSistema.DataAtualizacaoCadastros = DateTime.Now;
                 Utils.SQLiteHelper.InsertOrReplace(ConfigSistema);

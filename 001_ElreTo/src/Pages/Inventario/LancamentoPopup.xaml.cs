@@ -329,6 +329,11 @@ namespace ElreTo.Pages.Inventario
                             await MensagemHelper.OcultarLoading();
                             await MensagemHelper.ExibirMensagem(this, "O preço da mercadoria foi alterado com sucesso.", "Preço alterado!", "Ok", "", AlertLevel.Ok);
                         }
+                        else
+                        {
+                            await MensagemHelper.OcultarLoading();
+                            await MensagemHelper.ExibirMensagem(this, "Não foi possível alterar o preço da mercadoria, tente novamente mais tarde.", "Falha ao alterar preço!", "Ok", "", AlertLevel.Error);
+                        }
                     }
                 }
             }

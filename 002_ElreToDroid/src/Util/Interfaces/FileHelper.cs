@@ -114,16 +114,20 @@ namespace ElreTo.Droid.Util.Interfaces
 		{
 			try
 			{
+				// Read first, so a missing or unreadable file leaves the local database as it is.
+				var bytes = File.ReadAllBytes(path);
 				if (File.Exists(GetLocalFilePath()))
 				{
 					File.Delete(GetLocalFilePath());
 				}
 
-				File.Copy(path, GetLocalFilePath());
+				File.WriteAllBytes(GetLocalFilePath(), bytes);
 			}
 			catch (Exception ex)
 			{
 				Logger.Erro(ex, this, ex.Message + Environment.NewLine + ex.StackTrace);
+				// The caller shows the failure.
+				throw;
 			}
 		}
 

@@ -11,7 +11,8 @@ namespace ElreTo.Droid.Util.Interfaces
 	{
 		public System.Net.Http.HttpClientHandler GetInsecureHandler()
 		{
-			return new IgnoreSSLClientHandler();
+			// The platform checks the certificate and the host name.
+			return new AndroidClientHandler();
 		}
 	}
 

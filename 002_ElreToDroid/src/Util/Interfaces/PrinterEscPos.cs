@@ -24,14 +24,17 @@ namespace ElreTo.Droid.Util.Interfaces
 			{
 				try
 				{
+					// A socket left open by an earlier connection is closed before it is replaced.
+					Desconectar();
 					var device = bluetoothAdapter.BondedDevices.Where(bd => bd?.Name == impressora).FirstOrDefault();
 					BluetoothSocket = device?.CreateRfcommSocketToServiceRecord(Java.Util.UUID.FromString("00001101-0000-1000-8000-00805f9b34fb"));
 					BluetoothSocket?.Connect();
-					return true;
+					// A name that is not among the paired devices leaves no socket.
+					return Conectado();
 				}
 				catch
 				{
-
+					Desconectar();
 					return false;
 				}
 			}
@@ -88,7 +91,8 @@ namespace ElreTo.Droid.Util.Interfaces
 				{
 					resizedBitmap.Compress(Android.Graphics.Bitmap.CompressFormat.Png, 100, memoryStream);
 					byte[] data = memoryStream.ToArray();
-					this.Imprimir(data);
+					if (!this.Imprimir(data))
+						return false;
 				}
 
 				return true;
