@@ -35,9 +35,10 @@ namespace ElreTo.Pages.Config
             {
                 empresaJson = await new ServiceWrapper(ConfigSistema, "").GetMeuERp($"/empresa/v1/codigoapi?CodigoAPI={Uri.EscapeDataString(codigoAPI)}");
                 // An empty reply means the download failed, and the string UNAUTHORIZED means the
-                // credentials were refused. Both paths hide the loading indicator before the
+                // credentials were refused. FALHA and NAO_ENCONTRADO, which are not JSON, count as
+                // a failed download. Both paths hide the loading indicator before the
                 // message and stop.
-                if (string.IsNullOrEmpty(empresaJson))
+                if (string.IsNullOrEmpty(empresaJson) || "FALHA".Equals(empresaJson) || "NAO_ENCONTRADO".Equals(empresaJson))
                 {
                     await MensagemHelper.OcultarLoading();
 
@@ -59,7 +60,7 @@ namespace ElreTo.Pages.Config
             else
             {
                 empresaJson = await new ServiceWrapper(ConfigSistema, "").GetMeuERp($"/empresa/v1/cnpjcpf?CnpjCpf={Uri.EscapeDataString(cnpjCpf ?? string.Empty)}&Email={Uri.EscapeDataString(email)}");
-                if (string.IsNullOrEmpty(empresaJson))
+                if (string.IsNullOrEmpty(empresaJson) || "FALHA".Equals(empresaJson) || "NAO_ENCONTRADO".Equals(empresaJson))
                 {
                     await MensagemHelper.OcultarLoading();
 
