@@ -50,6 +50,7 @@ namespace ElreTo.Utils
         internal static string FALHA_COMUNICACAO = "Falha de comunicação com o servidor!";
 
         internal static string TITULO_FALHA_CONFIGURACAO = "Falha ao realizar configuração!";
+        internal static string TAMANHOS_INVALIDOS = "Informe apenas números nos tamanhos de linha e avanços e tente novamente.";
 
         internal static string TITULO_FALHA_LOGIN = "Falha ao realizar login!";
         internal static string INFORMAR_SENHA = "Informe a senha e tente novamente.";

@@ -69,7 +69,7 @@ namespace ElreTo.Pages.Config
         // Empty or non-numeric text, or a negative size: the connection, if open, is closed.
         Logger.Erro(ex, this, ex.Message);
         impressora?.Desconectar();
-        MensagemHelper.ExibirMensagem(this, "Informe apenas números nos tamanhos de linha e avanços e tente novamente.", MensagemHelper.TITULO_FALHA_CONFIGURACAO, "Ok", "", AlertLevel.Warning);
+        MensagemHelper.ExibirMensagem(this, MensagemHelper.TAMANHOS_INVALIDOS, MensagemHelper.TITULO_FALHA_CONFIGURACAO, "Ok", "", AlertLevel.Warning);
       }
     }
 
@@ -91,7 +91,7 @@ namespace ElreTo.Pages.Config
       catch (Exception)
       {
         // Empty or non-numeric text: nothing is saved.
-        await MensagemHelper.ExibirMensagem(this, "Informe apenas números nos tamanhos de linha e avanços e tente novamente.", MensagemHelper.TITULO_FALHA_CONFIGURACAO, "Ok", "", AlertLevel.Warning);
+        await MensagemHelper.ExibirMensagem(this, MensagemHelper.TAMANHOS_INVALIDOS, MensagemHelper.TITULO_FALHA_CONFIGURACAO, "Ok", "", AlertLevel.Warning);
         return;
       }
 
