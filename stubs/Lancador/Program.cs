@@ -6,7 +6,7 @@ using System;
 using System.IO;
 
 var raiz = Directory.GetCurrentDirectory();
-while (raiz != null && !Directory.Exists(Path.Combine(raiz, "001_ElreTo"))) raiz = Path.GetDirectoryName(raiz);
+while (raiz != null && !File.Exists(Path.Combine(raiz, "ElreTo.sln"))) raiz = Path.GetDirectoryName(raiz);
 raiz ??= Directory.GetCurrentDirectory();
 
 using var servidor = new Servidor.ServidorLocal();
