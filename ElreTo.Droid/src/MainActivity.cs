@@ -33,7 +33,6 @@ namespace ElreTo.Droid
 
             var culture = new CultureInfo("pt-BR");
             Thread.CurrentThread.CurrentCulture = culture;
-            String decimalseparator = Thread.CurrentThread.CurrentCulture.NumberFormat.NumberDecimalSeparator;
 
             global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity.TabLayoutResource = Resource.Layout.Tabbar;
             global::Xamarin.Forms.Platform.Android.FormsAppCompatActivity.ToolbarResource = Resource.Layout.Toolbar;

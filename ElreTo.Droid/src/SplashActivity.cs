@@ -20,7 +20,6 @@ namespace ElreTo.Droid
 
 		protected override void OnResume()
 		{
-			int sdkVersion = (int)Android.OS.Build.VERSION.SdkInt;
 			base.OnResume();
 			StartActivity(new Intent(Android.App.Application.Context, typeof(MainActivity)));
 		}

@@ -14,7 +14,7 @@ namespace ElreTo.Models
         /// </summary>
         [PrimaryKey]
         public int Id { get; set; }
-        public int TipoIntegracao { get; set; } = 1;
+        public int TipoIntegracao { get; set; } = (int)Definicao.TipoIntegracao.Cymeria;
         public string Host { get; set; } = string.Empty;
         public string HostDB { get; set; } = string.Empty;
         public string NomeDB { get; set; } = string.Empty;

@@ -188,7 +188,7 @@ namespace ElreTo.Pages.Auditoria
                             // Integration type 1 sends the price in the query string and treats
                             // "SUCESSO" as success. Any other type posts a JSON body and treats
                             // "OK" as success.
-                            if (config.TipoIntegracao == 1)
+                            if (config.TipoIntegracao == (int)Definicao.TipoIntegracao.Cymeria)
                             {
                                 string p = $"/v5/mercadoria/preco?IdEmpresa={config.IdEmpresa}&IdUsuario={config.IdUsuario}&IdMercadoria=" +
                                     $"{Mercadoria.IdMercadoria}&IdMercadoriaVariacao={Mercadoria.IdMercadoriaVariacao}&Preco={teclado.Valor}";

@@ -38,14 +38,14 @@ namespace ElreTo.Pages.Config
       try
       {
         // Empty or non-numeric text throws FormatException.
-        int avancoq = Convert.ToInt32(EtrTamanhoAvancoCabecalho.Text);
-        int avancof = Convert.ToInt32(EtrTamanhoAvancoRodape.Text);
+        int avancoCabecalho = Convert.ToInt32(EtrTamanhoAvancoCabecalho.Text);
+        int avancoRodape = Convert.ToInt32(EtrTamanhoAvancoRodape.Text);
 
         impressora = new ImpressoraEscPos(EtrNomeImpressora.Text);
         impressora.Conectar();
         impressora.ImprimirTextoNormal("Tamanho avanco cabecalho:");
         // Zero or a negative value prints no header feed.
-        for(; avancoq > 0; avancoq--) {
+        for(; avancoCabecalho > 0; avancoCabecalho--) {
           impressora.AvancarLinha();
         }
         impressora.ImprimirTextoGrande("Texto expandido:");
@@ -59,7 +59,7 @@ namespace ElreTo.Pages.Config
         // The footer gets one extra feed before the configured count, so a value of 3 feeds four
         // lines.
         impressora.AvancarLinha();
-        for(; avancof > 0; avancof--) {
+        for(; avancoRodape > 0; avancoRodape--) {
           impressora.AvancarLinha();
         }
         impressora.Desconectar();

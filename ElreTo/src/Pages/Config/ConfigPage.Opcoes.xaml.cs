@@ -34,8 +34,8 @@ namespace ElreTo.Pages.Config
                 try
                 {
                     var texto = string.Empty;
-                    var log0 = LogModel.GetLogLista();
-                    foreach (LogModel log in log0)
+                    var logs = LogModel.GetLogLista();
+                    foreach (LogModel log in logs)
                     {
                         texto += log.Tipo.ToUpper() + " " + log.DataHora + " " + log.Objeto + " - " + log.Texto + "\n";
                     }

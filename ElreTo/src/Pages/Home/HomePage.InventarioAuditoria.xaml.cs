@@ -277,7 +277,7 @@ namespace ElreTo.Pages.Home
             // In this integration mode the whole upload runs off the main thread and returns once
             // the counted lines are posted. The deletion pass, the final "OK" check and the
             // success toast below never run for this mode.
-            if (ConfigSistema.TipoIntegracao == 2)
+            if (ConfigSistema.TipoIntegracao == (int)Definicao.TipoIntegracao.MeuERP)
             {
                 await Task.Run(async () =>
                 {

@@ -27,7 +27,7 @@ namespace ElreTo.Pages.Home
                 await Task.Run(async () => {
                     var lstMercadoriaAuditoria = MercadoriaAuditoria.Get();
 
-                    if (ConfigSistema.TipoIntegracao == 2)
+                    if (ConfigSistema.TipoIntegracao == (int)Definicao.TipoIntegracao.MeuERP)
                     {
                         EmpresaModel empresa = EmpresaModel.Get();
 

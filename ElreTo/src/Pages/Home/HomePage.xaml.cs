@@ -418,7 +418,7 @@ namespace ElreTo.Pages.Home
             await Task.Run(async () =>
             {
                 Utils.Logger.Info(this, "Inicio atualizacao de cadastros");
-                if (ConfigSistema.TipoIntegracao == 2)
+                if (ConfigSistema.TipoIntegracao == (int)Utils.Definicao.TipoIntegracao.MeuERP)
                 {
                     int retorno = await Utils.SQLiteHelper.AtualizarDadosMeuErp(ConfigSistema);
                     // Integration type 2 accepts only SUCESSO. The other path also accepts

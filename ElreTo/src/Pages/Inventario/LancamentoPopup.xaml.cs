@@ -197,11 +197,11 @@ namespace ElreTo.Pages.Inventario
                 {
                     // For a new launch, the quantity adds to any existing entry. For example, 3
                     // already counted plus 2 entered stores 5.
-                    var ininv = MercadoriaInventario.GetMercadoria(cfg.IdEmpresa, IdInventario, IdContagem, Mercadoria.IdMercadoria, Mercadoria.IdMercadoriaVariacao);
+                    var mercadoriaInventario = MercadoriaInventario.GetMercadoria(cfg.IdEmpresa, IdInventario, IdContagem, Mercadoria.IdMercadoria, Mercadoria.IdMercadoriaVariacao);
 
-                    if (ininv == null)
+                    if (mercadoriaInventario == null)
                     {
-                        ininv = new MercadoriaInventario()
+                        mercadoriaInventario = new MercadoriaInventario()
                         {
                             IdEmpresa = Mercadoria.IdEmpresa,
                             IdInventario = IdInventario,
@@ -216,17 +216,17 @@ namespace ElreTo.Pages.Inventario
                             DataHora = DateTime.Now
                         };
 
-                        ininv.Qtd += qtd;
+                        mercadoriaInventario.Qtd += qtd;
 
-                        SQLiteHelper.Insert(ininv);
+                        SQLiteHelper.Insert(mercadoriaInventario);
                     }
                     else
                     {
-                        ininv.DataHora = DateTime.Now;
-                        ininv.FlagEnviado = false;
-                        ininv.Qtd += qtd;
+                        mercadoriaInventario.DataHora = DateTime.Now;
+                        mercadoriaInventario.FlagEnviado = false;
+                        mercadoriaInventario.Qtd += qtd;
 
-                        SQLiteHelper.InsertOrReplace(ininv);
+                        SQLiteHelper.InsertOrReplace(mercadoriaInventario);
                     }
                 }
             }
@@ -286,7 +286,7 @@ namespace ElreTo.Pages.Inventario
 
                     // Integration type 1 posts query-string parameters to the configured host and
                     // succeeds only on the exact reply "SUCESSO". Other types post JSON.
-                    if (cfg.TipoIntegracao == 1)
+                    if (cfg.TipoIntegracao == (int)Definicao.TipoIntegracao.Cymeria)
                     {
                         var respPreco = await new WS.ServiceWrapper(cfg, "").Post(cfg.Host, string.Format("/v5/mercadoria/preco?IdEmpresa={0}&IdUsuario={1}&IdMercadoria={2}&IdMercadoriaVariacao={3}&Preco={4}", cfg.IdEmpresa, cfg.IdUsuario, Mercadoria.IdMercadoria, Mercadoria.IdMercadoriaVariacao, teclado.Valor));
 

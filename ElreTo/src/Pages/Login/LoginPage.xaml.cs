@@ -52,7 +52,7 @@ namespace ElreTo.Pages.Login
 
             // Integração tipo 2 entra pela API do ERP com o código da empresa; tipo 1 pelo host configurado.
             string caminho = $"/v5/usuario/login?IdEmpresa={ConfigSistema.IdEmpresa}&Usuario={Uri.EscapeDataString(etrUsuario.Text)}&Senha={Uri.EscapeDataString(etrSenha.Text)}";
-            string retorno = ConfigSistema.TipoIntegracao == 2
+            string retorno = ConfigSistema.TipoIntegracao == (int)Definicao.TipoIntegracao.MeuERP
                 ? await new ServiceWrapper(ConfigSistema, EmpresaModel.Get()?.CodigoApi ?? "").GetMeuERp(caminho)
                 : await new ServiceWrapper(ConfigSistema, "").Get(ConfigSistema.Host, caminho);
 
